@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using System.IO;
 using System.Windows.Threading;
-using net.multicast;
 
 namespace CALRILIO
 {

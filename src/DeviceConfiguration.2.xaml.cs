@@ -10,8 +10,6 @@ using System.Windows.Threading;
 
 namespace CALRILIO
 {
-    public delegate void VoidCallback();
-    public delegate void BooleanCallback(bool b);
     /// <summary>
     /// Interaction logic for DeviceConfiguration.xaml
     /// </summary>

@@ -392,5 +392,235 @@ namespace CALRILIO
         /// Same rule as the first subnet dot.
         /// </summary>
         private void SubnetDot3of3_isEnabled(bool dot) { if (dot) SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0; else SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+
+        /// <summary>
+        /// Sets the gateway dot backgrounds according to their state, as the IP address dots.
+        /// </summary>
+        private void GatewayDot1of3_isEnabled(bool dot) { if (dot) GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void GatewayDot2of3_isEnabled(bool dot) { if (dot) GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void GatewayDot3of3_isEnabled(bool dot) { if (dot) GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+
+        /// <summary>
+        /// Setters handed to the Dispatcher by the reply parsers: each puts the text into its box.
+        /// </summary>
+        private void SetLogicalName(string str) { LogicalNameTextbox.Text = str; }
+        private void SetLocation(string str) { LocationTextbox.Text = str; }
+        private void SetSearchPath(string str) { SearchPathTextBox.Text = str; }
+        private void SetIpAddr1of4(string str) { IpAddr1of4.Text = str; }
+        private void SetIpAddr2of4(string str) { IpAddr2of4.Text = str; }
+        private void SetIpAddr3of4(string str) { IpAddr3of4.Text = str; }
+        private void SetIpAddr4of4(string str) { IpAddr4of4.Text = str; }
+        private void SetSubnet1of4(string str) { Subnet1of4.Text = str; }
+        private void SetSubnet2of4(string str) { Subnet2of4.Text = str; }
+        private void SetSubnet3of4(string str) { Subnet3of4.Text = str; }
+        private void SetSubnet4of4(string str) { Subnet4of4.Text = str; }
+        private void SetGateway1of4(string str) { Gateway1of4.Text = str; }
+        private void SetGateway2of4(string str) { Gateway2of4.Text = str; }
+        private void SetGateway3of4(string str) { Gateway3of4.Text = str; }
+        private void SetGateway4of4(string str) { Gateway4of4.Text = str; }
+        private void SetDnsPrimary1of4(string str) { DnsPrimary1of4.Text = str; }
+        private void SetDnsPrimary2of4(string str) { DnsPrimary2of4.Text = str; }
+        private void SetDnsPrimary3of4(string str) { DnsPrimary3of4.Text = str; }
+        private void SetDnsPrimary4of4(string str) { DnsPrimary4of4.Text = str; }
+        private void SetDnsSecondary1of4(string str) { DnsSecondary1of4.Text = str; }
+        private void SetDnsSecondary2of4(string str) { DnsSecondary2of4.Text = str; }
+        private void SetDnsSecondary3of4(string str) { DnsSecondary3of4.Text = str; }
+        private void SetDnsSecondary4of4(string str) { DnsSecondary4of4.Text = str; }
+        private void SetDnsTertiary1of4(string str) { DnsTertiary1of4.Text = str; }
+        private void SetDnsTertiary2of4(string str) { DnsTertiary2of4.Text = str; }
+        private void SetDnsTertiary3of4(string str) { DnsTertiary3of4.Text = str; }
+        private void SetDnsTertiary4of4(string str) { DnsTertiary4of4.Text = str; }
+
+        /// <summary>
+        /// Index 0 is static, 1 is DHCP. Selecting raises MethodComboBox_SelectionChanged.
+        /// </summary>
+        private void SetMethodCombobox(int index) { MethodComboBox.SelectedIndex = index; }
+
+        /// <summary>
+        /// "YES" checks automatic DNS, "NO" manual DNS.
+        /// </summary>
+        private void SetAutoDns(string str)
+        {
+            if (str == "YES") AutoDnsRadioButton.IsChecked = true;
+            else if (str == "NO") ManualDnsRadioButton.IsChecked = true;
+        }
+
+        private void CheckManualDns() { ManualDnsRadioButton.IsChecked = true; }
+
+        /// <summary>
+        /// Enablers: "ON" enables the control, anything else disables it.
+        /// </summary>
+        private void EnableAutoDns(string str) { AutoDnsRadioButton.IsEnabled = (str == "ON"); }
+        private void EnableManualDns(string str) { ManualDnsRadioButton.IsEnabled = (str == "ON"); }
+        private void EnableIpAddr1of4(string str) { IpAddr1of4.IsEnabled = (str == "ON"); }
+        private void EnableIpAddr2of4(string str) { IpAddr2of4.IsEnabled = (str == "ON"); }
+        private void EnableIpAddr3of4(string str) { IpAddr3of4.IsEnabled = (str == "ON"); }
+        private void EnableIpAddr4of4(string str) { IpAddr4of4.IsEnabled = (str == "ON"); }
+        private void EnableSubnet1of4(string str) { Subnet1of4.IsEnabled = (str == "ON"); }
+        private void EnableSubnet2of4(string str) { Subnet2of4.IsEnabled = (str == "ON"); }
+        private void EnableSubnet3of4(string str) { Subnet3of4.IsEnabled = (str == "ON"); }
+        private void EnableSubnet4of4(string str) { Subnet4of4.IsEnabled = (str == "ON"); }
+        private void EnableGateway1of4(string str) { Gateway1of4.IsEnabled = (str == "ON"); }
+        private void EnableGateway2of4(string str) { Gateway2of4.IsEnabled = (str == "ON"); }
+        private void EnableGateway3of4(string str) { Gateway3of4.IsEnabled = (str == "ON"); }
+        private void EnableGateway4of4(string str) { Gateway4of4.IsEnabled = (str == "ON"); }
+
+        private string JoinOctets(TextBox octet1, TextBox octet2, TextBox octet3, TextBox octet4)
+        {
+            return octet1.Text + "." + octet2.Text + "." + octet3.Text + "." + octet4.Text;
+        }
+
+        /// <summary>
+        /// The window stays disabled until the focused tab's reply or the manual-refresh timeout
+        /// re-enables it.
+        /// </summary>
+        private void DevCfgRefreshButton_Click(object sender, RoutedEventArgs e)
+        {
+            IsEnabled = false;
+            _refreshBtnClicked = true;
+            _refreshTime = GetTicks();
+            DevCfgRefresh();
+        }
+
+        /// <summary>
+        /// Runs the rules of every changed tab. Only when all pass are the edited values copied into
+        /// DevCfgGlobals, which SaveChangesConfirmation sends; a failed rule leaves its boxes red
+        /// and nothing is sent.
+        /// </summary>
+        private void DevCfgOkButton_Click(object sender, RoutedEventArgs e)
+        {
+            _networkAddressPass = true;
+            _serverPass = true;
+            _dateTimePass = true;
+            _serverChangeMeth = 0;
+            ClearAllOctets();
+            RemoveZeroesFromAll();
+
+            if (_networkChange)
+            {
+                if (MethodComboBox.SelectedIndex == 0)      // STATIC
+                {
+                    UniversalAddressRules(IpAddr1of4, IpAddr2of4, IpAddr3of4, IpAddr4of4, 0);
+                    AllIpAddressRules(IpAddr1of4, IpAddr2of4, IpAddr3of4, IpAddr4of4, 0);
+                    AllSubnetRules(Subnet1of4, Subnet2of4, Subnet3of4, Subnet4of4);
+                    UniversalAddressRules(Gateway1of4, Gateway2of4, Gateway3of4, Gateway4of4, 0);
+                    AllIpAddressRules(Gateway1of4, Gateway2of4, Gateway3of4, Gateway4of4, 0);
+                    CheckGatewayRange(GetGatewayRange());
+                }
+                if (ManualDnsRadioButton.IsChecked == true)
+                {
+                    UniversalAddressRules(DnsPrimary1of4, DnsPrimary2of4, DnsPrimary3of4, DnsPrimary4of4, 0);
+                    UniversalAddressRules(DnsSecondary1of4, DnsSecondary2of4, DnsSecondary3of4, DnsSecondary4of4, 0);
+                    UniversalAddressRules(DnsTertiary1of4, DnsTertiary2of4, DnsTertiary3of4, DnsTertiary4of4, 0);
+                }
+            }
+
+            if (_serverChange)
+            {
+                if (Method1RadioButton.IsChecked == true)
+                {
+                    UniversalAddressRules(Method1IpAddr1of4, Method1IpAddr2of4, Method1IpAddr3of4, Method1IpAddr4of4, 1);
+                    AllIpAddressRules(Method1IpAddr1of4, Method1IpAddr2of4, Method1IpAddr3of4, Method1IpAddr4of4, 1);
+                    CheckPortComboBox(Meth1PortTextBox);
+                }
+                else
+                    CheckPortComboBox(Meth2PortTextBox);
+            }
+
+            if (_dateTimeChanged || _timezoneChanged)
+            {
+                // CheckHourTextBox resets _dateTimePass, so it runs first
+                CheckHourTextBox();
+                CheckMinSecTextBox(MinuteTextBox);
+                CheckMinSecTextBox(SecondTextBox);
+                if (AmPmTextBox.Text != "AM" && AmPmTextBox.Text != "PM") _dateTimePass = false;
+                try
+                {
+                    Timezone tz = timezonesTable[TzIdConverter(TimezoneComboBox.SelectedIndex)];
+                    DevCfgGlobals.newTzId = tz.id.ToString();
+                    DevCfgGlobals.newTzDesc = tz.desc;
+                    DevCfgGlobals.newTzVar = tz.var;
+                    DevCfgGlobals.newTzDst = tz.dst;
+                }
+                catch
+                {
+                    // No time zone chosen
+                    TimezoneComboBox.Background = new SolidColorBrush(Colors.Red);
+                    _dateTimePass = false;
+                }
+            }
+
+            if (!_networkAddressPass || !_serverPass || !_dateTimePass) return;
+
+            if (_generalChange)
+            {
+                DevCfgGlobals.logName = LogicalNameTextbox.Text;
+                DevCfgGlobals.location = LocationTextbox.Text;
+            }
+
+            if (_networkChange)
+            {
+                DevCfgGlobals.dataIpaddr = JoinOctets(IpAddr1of4, IpAddr2of4, IpAddr3of4, IpAddr4of4);
+                DevCfgGlobals.dataNetmask = JoinOctets(Subnet1of4, Subnet2of4, Subnet3of4, Subnet4of4);
+                DevCfgGlobals.dataGateway = JoinOctets(Gateway1of4, Gateway2of4, Gateway3of4, Gateway4of4);
+                DevCfgGlobals.dnsSrchpath = SearchPathTextBox.Text;
+                DevCfgGlobals.dnsSvr01 = JoinOctets(DnsPrimary1of4, DnsPrimary2of4, DnsPrimary3of4, DnsPrimary4of4);
+                DevCfgGlobals.dnsSvr02 = JoinOctets(DnsSecondary1of4, DnsSecondary2of4, DnsSecondary3of4, DnsSecondary4of4);
+                DevCfgGlobals.dnsSvr03 = JoinOctets(DnsTertiary1of4, DnsTertiary2of4, DnsTertiary3of4, DnsTertiary4of4);
+            }
+
+            if (_serverChange)
+            {
+                if (Method1RadioButton.IsChecked == true)
+                {
+                    _serverChangeMeth = 1;
+                    DevCfgGlobals.svrIpaddr = JoinOctets(Method1IpAddr1of4, Method1IpAddr2of4, Method1IpAddr3of4, Method1IpAddr4of4);
+                    DevCfgGlobals.svrPort = Meth1PortTextBox.Text;
+                }
+                else
+                {
+                    _serverChangeMeth = 2;
+                    DevCfgGlobals.svrFqdn = Method2FqdnTextBox.Text;
+                    DevCfgGlobals.svrPort = Meth2PortTextBox.Text;
+                }
+            }
+
+            if (_dateTimeChanged)
+            {
+                // The device takes the hour in 24-hour form
+                int hour = int.Parse(HourTextBox.Text) % 12;
+                if (AmPmTextBox.Text == "PM") hour += 12;
+                DevCfgGlobals.newHour = hour.ToString();
+                DevCfgGlobals.newMin = MinuteTextBox.Text;
+                DevCfgGlobals.newSec = SecondTextBox.Text;
+                // The date shown by the calendar, as ComboBoxCalendar_SelectedDatesChanged stores it
+                DateTime date = ComboBoxCalendar.SelectedDate.GetValueOrDefault(DateTime.Today);
+                DevCfgGlobals.newYear = date.Year.ToString();
+                DevCfgGlobals.newMon = date.Month.ToString();
+                DevCfgGlobals.newMday = date.Day.ToString();
+            }
+
+            ConfirmChangesWindow(_generalChange, _networkChange, _dateTimeChanged, _timezoneChanged, _serverChangeMeth);
+        }
+
+        private void DevCfgCloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// The window's threads end with it, so the main window's packet processor gets the queue
+        /// back. A direct-IP session ends with the window.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            Globals.LogTimestamp("DeviceConfiguration->OnClosed()");
+            _shouldStop = true;
+            _clockThreadUp = false;
+            _stopClock = false;
+            _stopPcClock = true;
+            if (Globals.COMM_TYPE == "CLIENTSOCKET") Globals.CloseTcpSocket();
+            base.OnClosed(e);
+        }
     }
 }

@@ -560,5 +560,26 @@ namespace CALRILIO
             DnsPrimary3of4.SelectAll();
         }
 
+        /// <summary>
+        /// An edit of the general tab marks a general change and enables OK.
+        /// </summary>
+        private void LogicalNameTextbox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            _generalChange = true;
+            DevCfgOkButton.IsEnabled = true;
+        }
+        private void LocationTextbox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            _generalChange = true;
+            DevCfgOkButton.IsEnabled = true;
+        }
+        private void LogicalNameTextbox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            LogicalNameTextbox.SelectAll();
+        }
+        private void LocationTextbox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            LocationTextbox.SelectAll();
+        }
     }	
 }

@@ -13,6 +13,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Timers;
 using System.Text.RegularExpressions;
+using System.Linq;
 
 
 
@@ -468,5 +469,148 @@ namespace CALRILIO
         // ################################################################
         // ################################################################
 
+        /// <summary>
+        /// Opens the lock modules of one gateway, as Pim16cBbutton_Click: A buttons are on channel
+        /// 1 + boardType, B buttons on channel 2 + boardType.
+        /// </summary>
+        private void PimButton(Label low, Label high, int channel, string pim)
+        {
+            try
+            {
+                WapmConfigurationWindow(low.Content.ToString(),
+                                        high.Content.ToString(),
+                                        (channel + DevCfgGlobals.boardType).ToString(),
+                                        pim,
+                                        _physicalAddress,
+                                        _strTns);
+            }
+            catch
+            {
+            }
+        }
+
+        private void Pim01cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim01cAlow, Pim01cAhigh, 1, "1"); }
+        private void Pim02cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim02cAlow, Pim02cAhigh, 1, "2"); }
+        private void Pim03cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim03cAlow, Pim03cAhigh, 1, "3"); }
+        private void Pim04cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim04cAlow, Pim04cAhigh, 1, "4"); }
+        private void Pim05cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim05cAlow, Pim05cAhigh, 1, "5"); }
+        private void Pim06cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim06cAlow, Pim06cAhigh, 1, "6"); }
+        private void Pim07cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim07cAlow, Pim07cAhigh, 1, "7"); }
+        private void Pim08cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim08cAlow, Pim08cAhigh, 1, "8"); }
+        private void Pim09cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim09cAlow, Pim09cAhigh, 1, "9"); }
+        private void Pim10cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim10cAlow, Pim10cAhigh, 1, "10"); }
+        private void Pim11cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim11cAlow, Pim11cAhigh, 1, "11"); }
+        private void Pim12cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim12cAlow, Pim12cAhigh, 1, "12"); }
+        private void Pim13cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim13cAlow, Pim13cAhigh, 1, "13"); }
+        private void Pim14cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim14cAlow, Pim14cAhigh, 1, "14"); }
+        private void Pim15cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim15cAlow, Pim15cAhigh, 1, "15"); }
+        private void Pim16cAbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim16cAlow, Pim16cAhigh, 1, "16"); }
+        private void Pim01cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim01cBlow, Pim01cBhigh, 2, "1"); }
+        private void Pim02cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim02cBlow, Pim02cBhigh, 2, "2"); }
+        private void Pim03cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim03cBlow, Pim03cBhigh, 2, "3"); }
+        private void Pim04cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim04cBlow, Pim04cBhigh, 2, "4"); }
+        private void Pim05cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim05cBlow, Pim05cBhigh, 2, "5"); }
+        private void Pim06cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim06cBlow, Pim06cBhigh, 2, "6"); }
+        private void Pim07cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim07cBlow, Pim07cBhigh, 2, "7"); }
+        private void Pim08cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim08cBlow, Pim08cBhigh, 2, "8"); }
+        private void Pim09cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim09cBlow, Pim09cBhigh, 2, "9"); }
+        private void Pim10cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim10cBlow, Pim10cBhigh, 2, "10"); }
+        private void Pim11cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim11cBlow, Pim11cBhigh, 2, "11"); }
+        private void Pim12cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim12cBlow, Pim12cBhigh, 2, "12"); }
+        private void Pim13cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim13cBlow, Pim13cBhigh, 2, "13"); }
+        private void Pim14cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim14cBlow, Pim14cBhigh, 2, "14"); }
+        private void Pim15cBbutton_Click(object sender, RoutedEventArgs e) { PimButton(Pim15cBlow, Pim15cBhigh, 2, "15"); }
+
+        /// <summary>
+        /// This window's packet processor is paused while the modal window takes the replies.
+        /// </summary>
+        private void WapmConfigurationWindow(string low, string high, string channel, string pim, string phyAddr, string tns)
+        {
+            _idleMode = true;
+            WapmConfiguration wndw = new WapmConfiguration(low, high, channel, pim, phyAddr, tns, DevCfgGlobals.boardType);
+            wndw.Owner = this;
+            wndw.ShowDialog();
+            _idleMode = false;
+        }
+
+        /// <summary>
+        /// Shows one gateway's row from CMD_11_R: its number (DevCfgGlobals.pimNum), comm state
+        /// b ("1" turns the box green; ResetAllFields greys it), low and high, and its button.
+        /// </summary>
+        private void UpdateNdeLabels(Label num, bool a, TextBox comm, Label low, string str1, Label high, string str2, Button bt, string b)
+        {
+            num.Content = DevCfgGlobals.pimNum;
+            num.IsEnabled = a;
+            if (b == "1") comm.Background = new SolidColorBrush(Colors.Green);
+            low.Content = str1;
+            high.Content = str2;
+            bt.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Every gateway row back to empty before a new 11 R fills it; the channel captions stay.
+        /// </summary>
+        private void ClearNdeLocksTab()
+        {
+            ResetAllFields();
+            foreach (StackPanel row in Engage_StackPanel.Children.OfType<StackPanel>())
+            {
+                if (!row.Children.OfType<Button>().Any()) continue;
+                foreach (Label lb in row.Children.OfType<Label>()) lb.Content = "";
+                foreach (Button bt in row.Children.OfType<Button>()) bt.IsEnabled = false;
+            }
+        }
+
+        private void SetLabel(Label lb, string str) { lb.Content = str; }
+
+        /// <summary>
+        /// Channels 1 and 2 on board 0, 2 and 3 on board 1. Called on the packet thread.
+        /// </summary>
+        private void SetChannelLabels()
+        {
+            Dispatcher.Invoke(new LabelStringCallback(SetLabel), NdeLabelChannelA, Globals.LANGUAGE_TABLE[133] + " " + (1 + DevCfgGlobals.boardType));
+            Dispatcher.Invoke(new LabelStringCallback(SetLabel), NdeLabelChannelB, Globals.LANGUAGE_TABLE[133] + " " + (2 + DevCfgGlobals.boardType));
+        }
+
+        private void UpdateRefreshTextBox(int i)
+        {
+            RefreshTextBox.Text = i.ToString();
+        }
+
+        private void GeneralTab_GotFocus(object sender, RoutedEventArgs e)
+        {
+            _stopClock = true;
+            _generalTabFocus = true;
+            _networkTabFocus = false;
+            _serverTabFocus = false;
+            _clockTabFocus = false;
+            _ndeTabFocus = false;
+        }
+
+        private void NetworkTab_GotFocus(object sender, RoutedEventArgs e)
+        {
+            _stopClock = true;
+            _generalTabFocus = false;
+            _networkTabFocus = true;
+            _serverTabFocus = false;
+            _clockTabFocus = false;
+            _ndeTabFocus = false;
+        }
+
+        /// <summary>
+        /// The password in the cipher and text form of Globals.EncryptionHandler.
+        /// </summary>
+        private string Encrypt_AES128_ECB_PKCS7(string str)
+        {
+            return Encoding.ASCII.GetString(Globals.EncryptionHandler(str));
+        }
+
+        /// <summary>
+        /// The password as the device stores it; ENC-LEN is its length.
+        /// </summary>
+        private string FormatPasswordString(string pwd)
+        {
+            return pwd;
+        }
     }
 }

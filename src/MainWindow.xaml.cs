@@ -1318,6 +1318,10 @@ namespace CALRILIO
             window.ShowDialog();
             _idleMode = false;
 
+            // Replies of other devices kept while configuring go on to the main list
+            foreach (string packet in Globals.AUTOREFRESHLIST) Globals.PACKETQUEUE.Enqueue(packet);
+            Globals.AUTOREFRESHLIST.Clear();
+
             _pauseCMD01Qrefresh = false;
 
         }
@@ -1865,7 +1869,7 @@ namespace CALRILIO
                 Globals.COMM_TYPE = "CLIENTSOCKET";
                 OpenDeviceConfiguration();
 
-                ERRORCODE ec = new ERRORCODE(0);
+                DevCfgErrorMsg ec = new DevCfgErrorMsg();
                 ec.Owner = this;
                 ec.ShowDialog();
             }
