@@ -699,11 +699,8 @@ namespace CALRILIO {
             HourTextBox.Text = DevCfgGlobals.clkHour;
             MinuteTextBox.Text = DevCfgGlobals.clkMin;
             SecondTextBox.Text = DevCfgGlobals.clkSec;
-            //Derive AM/PM from the device's 24-hour time
-            AmPmTextBox.Text = "AM";
-            // clkHour is in 24-hour form here. Hour 12 stays AM under this rule, because only
-            // values above 12 switch to PM.
-            if (int.Parse(DevCfgGlobals.clkHour) > 12) AmPmTextBox.Text = "PM";
+            // clkHour is already in 12-hour form; CMD_09_R derived AM/PM from the device's 24-hour time
+            AmPmTextBox.Text = DevCfgGlobals.clkAmPm;
             // The device's timezone ID is turned back into a combo box index.
             TimezoneComboBox.SelectedIndex = TzIdConverter(int.Parse(DevCfgGlobals.clkTzId));
             DateTimeTz_IsEnabled(true);
