@@ -1319,8 +1319,12 @@ namespace CALRILIO
             _idleMode = false;
 
             // Replies of other devices kept while configuring go on to the main list
-            foreach (string packet in Globals.AUTOREFRESHLIST) Globals.PACKETQUEUE.Enqueue(packet);
-            Globals.AUTOREFRESHLIST.Clear();
+            try
+            {
+                foreach (string packet in Globals.AUTOREFRESHLIST) Globals.PACKETQUEUE.Enqueue(packet);
+                Globals.AUTOREFRESHLIST.Clear();
+            }
+            catch { }
 
             _pauseCMD01Qrefresh = false;
 
