@@ -118,18 +118,21 @@ namespace CALRILIO
         /// </summary>
         public static void ClientListener()
         {
+            TcpClient client = CLIENT;
+            NetworkStream stream = STREAM;
             byte[] buffer = new byte[6144];
             try
             {
                 int byteRead;
-                while ((byteRead = STREAM.Read(buffer, 0, buffer.Length)) > 0)
+                while ((byteRead = stream.Read(buffer, 0, buffer.Length)) > 0)
                     ClientGlobals.PACKETQUEUE.Enqueue(Encoding.ASCII.GetString(buffer, 0, byteRead));
             }
             catch
             {
 
             }
-            CloseTcpSocket();
+            stream.Close();
+            client.Close();
         }
 
         public static void CloseTcpSocket()
