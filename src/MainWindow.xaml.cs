@@ -559,17 +559,15 @@ namespace CALRILIO
         /// Rebuilds the list after a language change so that placeholder server-configuration text
         /// appears in the new language.
         /// </summary>
-        private void SetListviewLanguage()
+        private void SetListviewLanguage(string oldPlaceholder)
         {
             ClearDevicesListView();
+            MatchesFoundLabel.Content = "0";
 
             foreach (KeyValuePair<string, Device> entry in MainWindow.devicesTable)
             {   //     key         Device
-                // A value whose first character is not a digit (character codes 48 to 57) is
-                // treated as the untranslated placeholder and replaced with entry 132. This reads
-                // index 0, so an empty serverConfig throws here.
-                int firstChar = entry.Value.serverConfig[0];
-                if (firstChar < 48 || firstChar > 57)
+                // Only the old language's placeholder (entry 132) is replaced; an FQDN stays.
+                if (entry.Value.serverConfig == oldPlaceholder)
                     entry.Value.serverConfig = Globals.LANGUAGE_TABLE[132];
 
                 addDevicesListView(entry.Value);
@@ -787,7 +785,7 @@ namespace CALRILIO
 
             // An empty primary configuration falls back to the alternate one, and then to the
             // translated placeholder. SetListviewLanguage later recognises that placeholder by its
-            // non-digit first character.
+            // text.
             if (srvConfig == "")
             {
                 if (altSrvConfig != "") srvConfig = altSrvConfig;
@@ -1256,6 +1254,14 @@ namespace CALRILIO
             else
             {
                 d = (Device)DevicesListView.SelectedItem;
+                if (d == null)
+                {
+                    // Nothing selected: ask for a device
+                    ReselectDevice message = new ReselectDevice(1);
+                    message.Owner = this;
+                    message.ShowDialog();
+                    return;
+                }
             }
 
             bool isNORDevice = false;
@@ -1271,6 +1277,10 @@ namespace CALRILIO
             }
             catch { }
 
+
+            // _idleMode halts both PacketProcessor and the sender countdown for as long as the
+            // modal dialog stays open; set before the dialog sends its first queries.
+            _idleMode = true;
 
             // The current transaction number is handed to the dialog.
             DeviceConfiguration window = new DeviceConfiguration(d.serialNo, d.phyAddr, isNORDevice, _intTns, d.encrypted, d.password, d.boardType);           
@@ -1312,9 +1322,6 @@ namespace CALRILIO
             window.IpAddr3of4.Text = getOctet(d.ipAddress, 3);
             window.IpAddr4of4.Text = getOctet(d.ipAddress, 4);
 
-            // _idleMode halts both PacketProcessor and the sender countdown for as long as the
-            // modal dialog stays open.
-            _idleMode = true;
             window.ShowDialog();
             _idleMode = false;
 
@@ -1576,19 +1583,19 @@ namespace CALRILIO
 
                 // Sort type changed so resort ascending
                 if (Globals.SORT_TYPE != "DEVICE_TYPE" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[4]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "DEVICE_TYPE"; }
                 else if (Globals.SORT_TYPE != "SERIAL_NUMBER" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[5]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "SERIAL_NUMBER"; }
                 else if (Globals.SORT_TYPE != "IP_ADDRESS" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[6]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "IP_ADDRESS"; }
                 else if (Globals.SORT_TYPE != "SERVER_CONFIGURATION" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[7]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "SERVER_CONFIGURATION"; }
                 else if (Globals.SORT_TYPE != "STATUS" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[8]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "STATUS"; }
                 else if (Globals.SORT_TYPE != "MAC_ADDRESS" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[9]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "MAC_ADDRESS"; }
                 else if (Globals.SORT_TYPE != "ENCRYPTION" && column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[48]))
-                    _sortAscending = true;
+                    { _sortAscending = true; Globals.SORT_TYPE = "ENCRYPTION"; }
                 else // Sort type stayed the same so reverse ascending order
                     _sortAscending = !_sortAscending;
 
@@ -1613,39 +1620,30 @@ namespace CALRILIO
                         if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[4]) && array[j].deviceType.CompareTo(array[j + 1].deviceType) >= 0)
                         {
                             forceBubbleDown = true;
-                            // SORT_TYPE is updated only when a swap happens, so with fewer than
-                            // two devices the sort column does not change.
-                            Globals.SORT_TYPE = "DEVICE_TYPE";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[5]) && array[j].serialNo.CompareTo(array[j + 1].serialNo) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "SERIAL_NUMBER";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[6]) && array[j].ipAddress.CompareTo(array[j + 1].ipAddress) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "IP_ADDRESS";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[7]) && array[j].serverConfig.CompareTo(array[j + 1].serverConfig) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "SERVER_CONFIGURATION";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[8]) && array[j].status.CompareTo(array[j + 1].status) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "STATUS";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[9]) && array[j].deviceId.CompareTo(array[j + 1].deviceId) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "MAC_ADDRESS";
                         }
                         else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[48]) && array[j].encrypted.ToString().CompareTo(array[j + 1].encrypted.ToString()) >= 0)
                         {
                             forceBubbleDown = true;
-                            Globals.SORT_TYPE = "ENCRYPTION";
                         }
 
                         if (forceBubbleDown)
@@ -1723,15 +1721,15 @@ namespace CALRILIO
 
                     // ExclusiveAddressUse must be set before Bind for it to take effect.
                     Globals.UDPCLIENT.ExclusiveAddressUse = false;
-                    // Network Interface to use
-                    Globals.UDPCLIENT.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, multicastOptions); // Join the multicast group                               
-                    // Interface index 0 lets the system pick the outgoing multicast interface.
-                    Globals.UDPCLIENT.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, 0); // Sets the network interface card for multicasting
 
                     // NOTE : IN THIS APPLICATION, THE SENDER IS re-USING THE SAME SOCKET TO SEND, AND THEN
                     //        WANT TO END UP RECEIVING THE RESPONSE.
 
+                    // The socket must be bound before it joins the group.
                     Globals.UDPCLIENT.Client.Bind(Globals.RECEIVEREP);
+                    // Network Interface to use
+                    Globals.UDPCLIENT.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, multicastOptions); // Join the multicast group                               
+                    Globals.UDPCLIENT.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, Globals.NETWORK_INTERFACE_IP.GetAddressBytes()); // Sets the network interface card for multicasting
                     _clientActive = true;
                 }
                 catch
@@ -1936,11 +1934,13 @@ namespace CALRILIO
             // The order matters: the table is loaded, then labels are set, then rows are rebuilt,
             // and the arrow headers are reapplied last, because SetMainWindowLanguage always marks
             // device type.
+            string oldPlaceholder = Globals.LANGUAGE_TABLE[132];
             Globals.LANGUAGE_SELECTION = language;
             LanguageSelect();
             SetMainWindowLanguage();
+            RefreshRateChanged(); // the unit label for the current unit and value
             LoopbackTextBox.Text = "";
-            SetListviewLanguage();
+            SetListviewLanguage(oldPlaceholder);
             UpdateColumnHeaders();
         }
 
