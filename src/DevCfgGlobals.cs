@@ -26,7 +26,7 @@ namespace CALRILIO
 
         /// <summary>
         /// Any failure in parsing, encrypting or writing is swallowed, so callers never see an
-        /// error and the message may simply not be sent.
+        /// error. Text that is not XML (the direct-IP answer) goes out unchanged.
         /// </summary>
         public static void SendMessage(string msg)
         {
@@ -57,9 +57,7 @@ namespace CALRILIO
 			}
 			catch
 			{
-				// Malformed XML or a failed encryption drops the message before anything is
-				// written to the stream.
-				return;
+				// Not XML: sent as it is
 			}
 
              try

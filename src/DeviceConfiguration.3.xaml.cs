@@ -344,10 +344,12 @@ namespace CALRILIO
             }
             // ShowDialog blocks until the prompt closes. The prompt gets the incremented _intTns,
             // the physical address and whether the server tab is shown.
-            new SaveDevCfgPrompt(general, network, dateTime, timezone, server, _intTns,
+            bool? saved = new SaveDevCfgPrompt(general, network, dateTime, timezone, server, _intTns,
                 _physicalAddress, _showServerTab) { Owner = this }.ShowDialog();
             // Idle mode is cleared only after the modal prompt returns.
             if (Globals.COMM_TYPE == "CLIENTSOCKET") _idleMode = false;
+            // After a save the device is read again, which clears the change flags; after Cancel the edits stay.
+            if (saved == true) DevCfgRefresh();
 
         }
 

@@ -19,10 +19,13 @@ namespace CALRILIO
         /// Switching the addressing method always marks the network settings as changed and enables
         /// OK, even when the same mode is picked again. Index 0 means static and index 1 means
         /// DHCP, so these indices must match the item order in MethodComboBox. Any other index
-        /// still marks a change but leaves the fields and the globals as they were.
+        /// still marks a change but leaves the fields and the globals as they were. While the
+        /// device is locked, the boxes stay as DeviceLockHandler set them.
         /// </summary>
         private void MethodComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (!DevCfgGlobals.unlocked) return;
+
             _networkChange = true;
             DevCfgOkButton.IsEnabled = true;
           

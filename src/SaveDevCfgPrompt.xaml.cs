@@ -51,14 +51,14 @@ namespace CALRILIO
 
         /// <summary>
         /// Opens the confirmation window as a modal dialog, which sends the changes at once. This
-        /// prompt closes only after that dialog is dismissed.
+        /// prompt closes only after that dialog is dismissed, with a true result: the changes were sent.
         /// </summary>
         private void SaveOkButton_Click(object sender, RoutedEventArgs e)
         {
             SaveChangesConfirmation save = new SaveChangesConfirmation(_generalTab, _networkTab, _datetimeChanged, _timezoneChanged, _serverChangeMeth, _intTns, _physicalAddress, _showServerTab);
             save.Owner = this;
             save.ShowDialog();
-            this.Close();
+            this.DialogResult = true;
         }
 
         private void SaveCancelButton_Click(object sender, RoutedEventArgs e)

@@ -29,7 +29,7 @@ namespace CALRILIO.Stubs
             { "hostname", "standin" }, { "ipcfg", "static" }, { "ip", "10.0.0.50" }, { "netmask", "255.255.255.0" }, { "gateway", "10.0.0.1" },
             { "dnsauto", "False" }, { "searchpath", "local" }, { "dns1", "10.0.0.1" }, { "dns2", "" }, { "dns3", "" },
             { "svrmeth", "1" }, { "svrfqdn", "" }, { "svrip", "10.0.0.10" }, { "svrport", "3001" },
-            { "tzid", "16" }, { "tzdesc", "(UTC-05:00) Eastern Time (US & Canada)" }, { "tzvar", "EST5EDT,M3.2.0,M11.1.0" }, { "tzdst", "1" },
+            { "tzid", "16" }, { "tzdesc", "(UTC-05:00) Eastern Time (US and Canada), Indiana (East), Haiti, Turks and Caicos" }, { "tzvar", "EST5EDT,M3.2.0,M11.1.0" }, { "tzdst", "1" },
         };
 
         // Gateways: channel, number, comm, low, high; locks: channel, gateway, comm, lock, linking, maker
@@ -105,7 +105,7 @@ namespace CALRILIO.Stubs
         }
 
         /// <summary>
-        /// Back-to-back writes can arrive in one read: plain messages split at their declaration,
+        /// Back-to-back writes can arrive in one read: plain messages end after their closing tag,
         /// ciphers at the first length that decrypts to a whole message.
         /// </summary>
         public static IEnumerable<string> SplitMessages(string text)
@@ -115,8 +115,8 @@ namespace CALRILIO.Stubs
                 int end = text.Length;
                 if (text.StartsWith("<"))
                 {
-                    int next = text.IndexOf("<?xml", 1, StringComparison.Ordinal);
-                    if (next > 0) end = next;
+                    int close = text.IndexOf("</MCAST-MSG>", StringComparison.Ordinal);
+                    if (close > 0) end = close + "</MCAST-MSG>".Length;
                     yield return text.Substring(0, end);
                 }
                 else

@@ -56,6 +56,8 @@ namespace CALRILIO.Tests
             {
                 string[] words = line.Split('|');
                 Assert.Contains(words[3], new[] { "0", "1" });
+                // Pasted into the 09 set as text: no markup characters
+                Assert.DoesNotContain(words[1] + words[2], c => "<>&".Contains(c));
                 ids.Add(int.Parse(words[0]), words[1]);
                 vars.Add(words[2], int.Parse(words[0]));
             }

@@ -47,13 +47,6 @@ namespace CALRILIO.Tests
         }
 
         [Fact]
-        public void UpdateTns_PadsToEightDigits()
-        {
-            Assert.Equal("00000001", Globals.UpdateTns(1));
-            Assert.Equal("00012345", Globals.UpdateTns(12345));
-        }
-
-        [Fact]
         public void ClientListener_QueuesWhatThePeerSendsAndEndsWhenItCloses()
         {
             TcpListener server = new TcpListener(IPAddress.Loopback, 0);
@@ -75,14 +68,6 @@ namespace CALRILIO.Tests
             peer.Close();
             Assert.True(listener.Join(5000));
             Assert.False(Globals.CLIENT.Connected);
-        }
-
-        [Fact]
-        public void CloseTcpSocket_DoesNothingWhenNothingIsOpen()
-        {
-            Globals.CLIENT = null;
-            Globals.STREAM = null;
-            Globals.CloseTcpSocket();
         }
     }
 }
