@@ -315,8 +315,7 @@ namespace CALRILIO
 
                         // Each line is split on '|' and read as id, description, TZ-VAR and DST
                         // flag at indexes 0 to 3. A line with fewer than four fields throws here,
-                        // outside any catch. The reader is never disposed, and after a match the
-                        // loop breaks, so the file can stay open.
+                        // outside any catch. The reader is closed after the loop.
                         StreamReader streamReader01 = new StreamReader(DevCfgGlobals.TIMEZONE_LANGUAGE_FILE, System.Text.Encoding.Default);
                         string line;
                         string[] timezoneLineItems;
@@ -344,6 +343,7 @@ namespace CALRILIO
                                 break;
                             }
                         }
+                        streamReader01.Close();
                     }
 
                     // int.Parse throws if clkTzId is still "N/A", empty or non-numeric. Nothing in

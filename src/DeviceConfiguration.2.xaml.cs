@@ -206,11 +206,9 @@ namespace CALRILIO
                 {
                     try
                     {
-                        // Peek comes before Dequeue, so a packet leaves the queue only after it
-                        // parses. If DevCfgXmlParser throws, the empty catch leaves the same
-                        // packet at the head, and it is retried on every pass.
-                        DevCfgXmlParser(ClientGlobals.PACKETQUEUE.Peek());
-                        ClientGlobals.PACKETQUEUE.Dequeue();
+                        // Dequeued before parsing, so a packet that makes DevCfgXmlParser throw
+                        // is dropped and does not block the ones behind it.
+                        DevCfgXmlParser(ClientGlobals.PACKETQUEUE.Dequeue());
                     }
                     catch { }
                 }
@@ -405,8 +403,7 @@ namespace CALRILIO
                 {
                     try
                     {
-                        DevCfgXmlParser(Globals.PACKETQUEUE.Peek());
-                        Globals.PACKETQUEUE.Dequeue();
+                        DevCfgXmlParser(Globals.PACKETQUEUE.Dequeue());
                     }
                     catch { }
                 }

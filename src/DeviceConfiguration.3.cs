@@ -75,9 +75,8 @@ namespace CALRILIO {
                 MinuteTextBox.Dispatcher.Invoke(new StringCallback(SetMinuteTextbox), new object[] { min });
                 SecondTextBox.Dispatcher.Invoke(new StringCallback(SetSecondTextbox), new object[] { sec });
                 AmPmTextBox.Dispatcher.Invoke(new StringCallback(SetAmPmTextBox), new object[] { AmPm });
-                // The PC's local timezone display name must be present in pcTimezonesTable, or
-                // this lookup throws on the background thread.
-                TimezoneComboBox.Dispatcher.Invoke(new IntCallback(SetTimezoneComboBox), new object[] { pcTimezonesTable[System.TimeZoneInfo.Local.DisplayName] });
+                // A PC time zone that is not in pcTimezonesTable leaves the combo box as it is.
+                try { TimezoneComboBox.Dispatcher.Invoke(new IntCallback(SetTimezoneComboBox), new object[] { pcTimezonesTable[System.TimeZoneInfo.Local.DisplayName] }); } catch { }
                 // Refreshes five times a second. The loop exits at most 200 ms after _stopPcClock
                 // is set.
                 Thread.Sleep(200);
@@ -371,6 +370,7 @@ namespace CALRILIO {
                 // through TzIdConverter.
                 pcTimezonesTable.Add(words[1], int.Parse(words[0]));
             }
+            file2.Close();
         }
 
         private void ConvertHour(string hour) {

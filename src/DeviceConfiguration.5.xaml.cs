@@ -531,19 +531,16 @@ namespace CALRILIO
 
                 line = reader.ReadLine();
 
-                RefreshTextBox.Text = line;
-                // If the text is not a whole number, the catch block puts the same text back in
-                // the box and falls back to a rate of 5. If the text is out of int range, the same
-                // fallback applies.
-                _refreshRate = int.Parse(line);
-
                 reader.Close();
+
+                RefreshTextBox.Text = line;
+                // If the text is not a whole number, or out of int range, the catch block falls
+                // back to a rate of 5.
+                _refreshRate = int.Parse(line);
             }
             catch 
             { 
-                // line holds whatever was last read, which is "5" only when the file itself failed
-                // to open.
-                RefreshTextBox.Text = line;
+                RefreshTextBox.Text = "5";
                 _refreshRate = 5;
             }
         }

@@ -423,8 +423,8 @@ namespace CALRILIO
             catch
             {
                 List<string> temp1 = new List<string>();
-                temp1.Add("0.0.0.0");
-                temp1.Add("255.255.255.255");
+                temp1.Add("00000000000000000000000000000000");
+                temp1.Add("11111111111111111111111111111111");
                 return temp1;
             }
         }

@@ -987,11 +987,8 @@ namespace CALRILIO
 
                     try
                     {
-                        // Process the XML
-                        XmlParser(Globals.PACKETQUEUE.Peek());
-
-                        //Remove from queue (Finished processing XML)
-                        Globals.PACKETQUEUE.Dequeue();
+                        // Remove from queue and process the XML
+                        XmlParser(Globals.PACKETQUEUE.Dequeue());
 
                         // Update number of devices in  the list
                         NumDevicesLabel.Dispatcher.Invoke(new VoidCallback(this.updateNumDevicesLabel));

@@ -216,10 +216,8 @@ namespace CALRILIO
                     {
                         try
                         {
-                            // Peek before Dequeue: if parsing throws, the catch skips the Dequeue,
-                            // so the same packet is retried on the next pass.
-                            XmlParser(Globals.PACKETQUEUE.Peek());
-                            Globals.PACKETQUEUE.Dequeue();
+                            // Dequeued before parsing: a packet that makes it throw is dropped.
+                            XmlParser(Globals.PACKETQUEUE.Dequeue());
                         }
                         catch { }
                     }
@@ -230,8 +228,7 @@ namespace CALRILIO
                     {
                         try
                         {
-                            XmlParser(ClientGlobals.PACKETQUEUE.Peek());
-                            ClientGlobals.PACKETQUEUE.Dequeue();
+                            XmlParser(ClientGlobals.PACKETQUEUE.Dequeue());
                         }
                         catch { }
                     }

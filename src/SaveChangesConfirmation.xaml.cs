@@ -107,8 +107,8 @@ namespace CALRILIO
                             "<MCAST-MSG>" +
                             "<HEADER><MSGTYPE><CMD>10</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
-                            "<DEVICE><LOG-NAME>" + DevCfgGlobals.logName + "</LOG-NAME></DEVICE>" +
-                            "<LOCATION>" + DevCfgGlobals.location + "</LOCATION>" +
+                            "<DEVICE><LOG-NAME>" + System.Security.SecurityElement.Escape(DevCfgGlobals.logName) + "</LOG-NAME></DEVICE>" +
+                            "<LOCATION>" + System.Security.SecurityElement.Escape(DevCfgGlobals.location) + "</LOCATION>" +
                             "<TIMEZONE>" + DevCfgGlobals.devTimezone + "</TIMEZONE>" +
                             "</DATA>" +
                             "</MCAST-MSG>";
@@ -492,8 +492,7 @@ namespace CALRILIO
 
         /// <summary>
         /// The loop spins without sleeping until _listen is false. A packet is removed from the
-        /// queue only after XmlParser returns. If decryption throws, the packet stays at the head
-        /// and is retried on every pass.
+        /// queue before it is decrypted and parsed, so one that throws is dropped.
         /// </summary>
         private void PacketProcessor()
         {
@@ -505,12 +504,9 @@ namespace CALRILIO
                 {
                     try
                     {
-                        // Peek, then Dequeue after parsing: the packet leaves the queue only once
-                        // it has been handled.
-                        string x = Globals.DecryptionHandler(Globals.PACKETQUEUE.Peek());
+                        string x = Globals.DecryptionHandler(Globals.PACKETQUEUE.Dequeue());
 
                         XmlParser(x);
-                        Globals.PACKETQUEUE.Dequeue();
                     }
                     catch { }
                 }
@@ -519,8 +515,7 @@ namespace CALRILIO
                     try
                     {
                         // Client-socket packets are parsed as they are, with no decryption step.
-                        XmlParser(ClientGlobals.PACKETQUEUE.Peek());
-                        ClientGlobals.PACKETQUEUE.Dequeue();
+                        XmlParser(ClientGlobals.PACKETQUEUE.Dequeue());
                     }
                     catch { }
                 }

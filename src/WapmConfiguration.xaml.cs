@@ -314,11 +314,9 @@ namespace CALRILIO
                     {
                         try
                         {
-                            // The packet is removed only after XmlParser returns. Parsing errors
-                            // are caught inside XmlParser, so a malformed packet is still
-                            // dequeued.
-                            XmlParser(Globals.PACKETQUEUE.Peek());
-                            Globals.PACKETQUEUE.Dequeue();
+                            // The packet is removed before XmlParser runs, so one that makes it
+                            // throw is dropped.
+                            XmlParser(Globals.PACKETQUEUE.Dequeue());
                         }
                         catch { }
                     }
@@ -330,8 +328,7 @@ namespace CALRILIO
                     {
                         try
                         {
-                            XmlParser(ClientGlobals.PACKETQUEUE.Peek());
-                            ClientGlobals.PACKETQUEUE.Dequeue();
+                            XmlParser(ClientGlobals.PACKETQUEUE.Dequeue());
                         }
                         catch { }
                     }
