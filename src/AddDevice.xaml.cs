@@ -160,7 +160,9 @@ namespace CALRILIO
         bool PingAddress(string ipaddress)
         {
             Ping pingSender = new Ping();
-            PingReply reply = pingSender.Send(ipaddress);
+            PingReply reply;
+            // A ping that cannot be sent at all (no network) counts as unreachable too.
+            try { reply = pingSender.Send(ipaddress); } catch { return false; }
             // Any status other than Success, such as a timeout, counts as unreachable.
             if(reply.Status.ToString() == "Success")
                 return true;
@@ -215,6 +217,9 @@ namespace CALRILIO
 
                 XmlParser(xmlString);
 
+                // No 01 reply was read (phyAddr is set only from one): the attempt failed
+                if (ClientGlobals.CLIENT_DEVICE.phyAddr == "") throw new InvalidDataException();
+
                 // The socket and stream stay open in Globals for the listener thread, which is why
                 // the window closes without disposing them.
                 new Thread(Globals.ClientListener) {IsBackground = true}.Start();
@@ -223,8 +228,9 @@ namespace CALRILIO
             }
             catch
             {
-                // Any failure in connect, read or parsing clears the address, so callers see a
-                // null ipAddress as "no device added".
+                // Any failure in connect, read or parsing closes the connection and clears the
+                // address, so callers see a null ipAddress as "no device added".
+                if (Globals.CLIENT != null) Globals.CLIENT.Close();
                 ClientGlobals.CLIENT_DEVICE.ipAddress = null;
                 this.Dispatcher.Invoke(new StringCallback(UpdateConnectionLabel),Globals.LANGUAGE_TABLE[153]);
                 _attemptingConnection = false;
@@ -509,8 +515,8 @@ namespace CALRILIO
         }
         private void ConnectButton_Click(object sender, RoutedEventArgs e)
         {
-            // The Connect button skips the _attemptingConnection guard that the Return key uses;
-            // it relies on the button being disabled while an attempt runs.
+            // Sets the guard that the Return key uses, so Return starts no second attempt.
+            _attemptingConnection = true;
             ConnectionLabel.Content = "";
             GeneralIpAddressRules();
         }

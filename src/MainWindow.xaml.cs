@@ -282,10 +282,12 @@ namespace CALRILIO
                 CurrentNicTextBox.Text = Globals.DEFAULT_NIC;
                 Globals.NETWORK_INTERFACE_IP = nicsTable[Globals.DEFAULT_NIC].nicIp;
             }
+            else if (NicsListView.Items.Count == 0)
+                // No adapter has an IPv4 address: any address, so the window still opens
+                Globals.NETWORK_INTERFACE_IP = IPAddress.Any;
             else
             {
-                // This falls back to the first listed adapter and relies on at least one
-                // qualifying adapter existing.
+                // This falls back to the first listed adapter.
                 NicsListView.SelectedIndex = 0;
                 Nic nic = (Nic)NicsListView.SelectedItem;
 
@@ -306,11 +308,12 @@ namespace CALRILIO
             String ipAddr = "";
             String port = "";
             String defaultNic = "";
+            StreamReader readFile = null;
 
             try
             {
                 //  Read multicast info from file
-                StreamReader readFile = new StreamReader(Globals.INSTALL_PATH + "Initializations\\CALRILIO.ini");
+                readFile = new StreamReader(Globals.INSTALL_PATH + "Initializations\\CALRILIO.ini");
 
                 String line = readFile.ReadLine();
                 String[] tokens = line.Split(':');
@@ -336,6 +339,7 @@ namespace CALRILIO
             catch
             {
                 // IF file is opened, corrupt, or missing, use default group info
+                if (readFile != null) readFile.Close();
                 Globals.MULTICAST_ADDRESS = "239.192.20.20";
                 // On failure DEFAULT_NIC is left unchanged, so GetNics then falls back to the
                 // first adapter.
@@ -498,6 +502,7 @@ namespace CALRILIO
                 // and stops the load partway.
                 Globals.LANGUAGE_TABLE.Add(Convert.ToInt32(tokens[0]), tokens[1]);
             }
+            file.Close();
         }
         private void SetMainWindowLanguage()
         {
@@ -564,6 +569,8 @@ namespace CALRILIO
             ClearDevicesListView();
             MatchesFoundLabel.Content = "0";
 
+            // Locked against the packet processor's Add and the sender's Clear
+            lock (MainWindow.devicesTable)
             foreach (KeyValuePair<string, Device> entry in MainWindow.devicesTable)
             {   //     key         Device
                 // Only the old language's placeholder (entry 132) is replaced; an FQDN stays.
@@ -580,7 +587,7 @@ namespace CALRILIO
         {
             Globals.COL06_PHYSICALADDRESS.Header = "Physical Address";
             Globals.COL06_PHYSICALADDRESS.Width = 0;
-            Globals.COL06_PHYSICALADDRESS.DisplayMemberBinding = new System.Windows.Data.Binding("logName");
+            Globals.COL06_PHYSICALADDRESS.DisplayMemberBinding = new System.Windows.Data.Binding("phyAddr");
             Globals.GV0.Columns.Add(Globals.COL06_PHYSICALADDRESS);
 
             Globals.COL07_LOGICALNAME.Header = "Logical Name";
@@ -797,7 +804,7 @@ namespace CALRILIO
             {
                 // The leading spaces in status are part of the displayed and sorted text, because
                 // STATUS sorting compares the whole string.
-                devicesTable.Add(phyAddr, new Device { deviceType = deviceType, serialNo = serialNum, ipAddress = ipAddr, serverConfig = srvConfig, deviceId = mac.ToString(), status = "          " + DateTime.Now.ToString("h:mm:ss tt"), phyAddr = phyAddr, logName = logName, location = location, timezone = timeZone, kernel = kernel, encrypted = encrypt, password = pwd, boardType = hdrBoardType });
+                lock (devicesTable) devicesTable.Add(phyAddr, new Device { deviceType = deviceType, serialNo = serialNum, ipAddress = ipAddr, serverConfig = srvConfig, deviceId = mac.ToString(), status = "          " + DateTime.Now.ToString("h:mm:ss tt"), phyAddr = phyAddr, logName = logName, location = location, timezone = timeZone, kernel = kernel, encrypted = encrypt, password = pwd, boardType = hdrBoardType });
                 // ^^^^^^^^^^^     Key        Full device                                                                                                            
                 
                 DevicesListView.Dispatcher.Invoke(new DeviceCallback(this.addDevicesListView),
@@ -821,9 +828,12 @@ namespace CALRILIO
                 // Create a queue of all the physical addresses in the DevicesListView.Items
                 Queue<string> listviewPhyAddrs = new Queue<string>();
 
-                // For each one of those physical addresses...
-                foreach (Device listviewDevice in DevicesListView.Items)
-                    listviewPhyAddrs.Enqueue(listviewDevice.phyAddr);
+                // For each one of those physical addresses, read on the UI thread that owns the list...
+                DevicesListView.Dispatcher.Invoke(new VoidCallback(delegate
+                {
+                    foreach (Device listviewDevice in DevicesListView.Items)
+                        listviewPhyAddrs.Enqueue(listviewDevice.phyAddr);
+                }));
 
                 // Removing and reinserting the item at the same index forces the row to redraw
                 // with the new field values. The position is not re-sorted.
@@ -893,7 +903,7 @@ namespace CALRILIO
                         RefreshButton.Dispatcher.Invoke(new VoidCallback(this.DisableRefreshButton));
 
                         //Clear both the table and the list
-                        devicesTable.Clear();
+                        lock (devicesTable) devicesTable.Clear();
                         _intTns = 1;
                         _strTns = Globals.UpdateTns(_intTns);
                         DevicesListView.Dispatcher.Invoke(new VoidCallback(ClearDevicesListView));
@@ -929,6 +939,9 @@ namespace CALRILIO
                     // cycle runs about 0.9 s longer than the set duration.
                     if (autoRefresh == (_autoRefreshDuration * 100)) Thread.Sleep(900);
                 }
+
+                // Off pressed at the end of a cycle: wait here for On, or for the window to close
+                while (_stopSending && _listenerReady) Thread.Sleep(250);
             }
 
             // Once sending stops, the label returns to its idle text.
@@ -1597,11 +1610,15 @@ namespace CALRILIO
                     _sortAscending = !_sortAscending;
 
                 // Copy the devices from the table into an array
-                Device[] array = new Device[MainWindow.devicesTable.Count];
+                Device[] array;
 
                 int index = 0;
-                foreach (KeyValuePair<string, Device> dev in MainWindow.devicesTable)
-                    array[index++] = dev.Value;
+                lock (MainWindow.devicesTable)
+                {
+                    array = new Device[MainWindow.devicesTable.Count];
+                    foreach (KeyValuePair<string, Device> dev in MainWindow.devicesTable)
+                        array[index++] = dev.Value;
+                }
 
                 // Sorting the list
                 Device temp;
@@ -1956,6 +1973,7 @@ namespace CALRILIO
                 ClearDevicesListView();
 
                 // Update (Display the whole lot)
+                lock (devicesTable)
                 foreach (KeyValuePair<string, Device> pair in devicesTable)
                 {
                     Device displayDev = pair.Value;
@@ -1971,6 +1989,7 @@ namespace CALRILIO
                 try
                 {
                     // For each of the devices in the table:
+                    lock (devicesTable)
                     foreach (KeyValuePair<string, Device> pair in devicesTable)
                     {
                         Device displayDev = pair.Value;
