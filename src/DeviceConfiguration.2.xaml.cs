@@ -81,10 +81,8 @@ namespace CALRILIO
 
         private int GetTicks()
         {
-            // Converts the low 32 bits of the 100-ns tick count to whole seconds. The cast wraps,
-            // so the value jumps every few minutes. Callers only compare two readings taken close
-            // together, and Math.Abs keeps the result non-negative.
-            return (Math.Abs((int)(DateTime.Now.Ticks)) / 10000000);
+            // Whole seconds, folded into int range
+            return (int)((DateTime.Now.Ticks / 10000000) % int.MaxValue);
         }
 
         private void RefreshTimeoutErrorMsg()
@@ -110,9 +108,6 @@ namespace CALRILIO
 
         private void CheckManualRefreshTimeout()
         {
-            // Math.Abs keeps the difference positive when GetTicks wraps between the refresh and
-            // this check. If a wrap happens inside the window, the elapsed time can come out wrong
-            // for that one check.
             int elapsedTime = Math.Abs(_refreshTime - GetTicks());
 
             // Display ErrorMessageBox, set UpdateWindowState true, and clear -1 to stop timeout monitoring
@@ -123,6 +118,8 @@ namespace CALRILIO
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, (VoidCallback)RefreshTimeoutErrorMsg);
                 this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
                 _refreshTime = -1;
+                // The periodic status queries resume
+                _refreshBtnClicked = false;
             }
         }
 

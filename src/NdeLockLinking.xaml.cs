@@ -120,13 +120,13 @@ namespace CALRILIO
             {
                 StreamReader sr = new StreamReader(Globals.INSTALL_PATH + @"Initializations\NdeRefreshRate.ini");
                 a = sr.ReadLine();
+                sr.Close();
                 RefreshTextBox.Text = a;
                 _refreshRate = int.Parse(a);
-                sr.Close();
             }
             catch
             {
-                RefreshTextBox.Text = a;
+                RefreshTextBox.Text = "5";
                 _refreshRate = 5;
             }
         }
@@ -165,10 +165,8 @@ namespace CALRILIO
 
         int GetTicks()
         {
-            // The tick count is truncated to int before dividing, so this value wraps and is not
-            // monotonic. It is only compared with itself over short spans, and
-            // CheckManualRefreshTimeout takes the absolute difference for that reason.
-            return Math.Abs((int)DateTime.Now.Ticks) / 10000000;
+            // Whole seconds, folded into int range
+            return (int)((DateTime.Now.Ticks / 10000000) % int.MaxValue);
         }
 
         void RefreshTimeoutErrorMsg()
@@ -193,8 +191,11 @@ namespace CALRILIO
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                                        (VoidCallback)RefreshTimeoutErrorMsg);
                 this.Dispatcher.Invoke((BooleanCallback)UpdateWindowState, true);
-                // Reset after the dialog so the error is shown once per pending refresh.
+                // Reset after the dialog so the error is shown once per pending refresh; polling
+                // resumes and no later reply acts on the timed-out Link.
                 _refreshTime = -1;
+                _refreshBtnClicked = false;
+                _linkBtnClicked = false;
             }
         }
 
@@ -370,7 +371,8 @@ namespace CALRILIO
                     @"<TICKET>000000</TICKET> </HEADER><DATA></DATA> </MCAST-MSG>";
             }
 
-            while (!_listening) Thread.Sleep(50);
+            // Nothing is sent once the window has closed
+            if (!_listening) return;
 
             if (Globals.COMM_TYPE == "MULTICAST")
             {
@@ -588,8 +590,7 @@ namespace CALRILIO
 
             LoadTimeoutLength();
             LoadRefreshRate();
-            // _refreshRate is parsed again from the text box, so a non-numeric saved value throws
-            // here even though LoadRefreshRate caught it.
+            // _refreshRate is parsed again from the text box, which LoadRefreshRate left numeric.
             _refreshRate = int.Parse(RefreshTextBox.Text);
 
             _timeoutLen = int.Parse(TimeoutTextBox.Text);

@@ -235,10 +235,9 @@ namespace CALRILIO
                     "<DEST><LOG>Dev</LOG><PHY>FFFFFFFFFFFF</PHY> </DEST>" +
                       "<TNS>00000001</TNS><TICKET>000000</TICKET> </HEADER><DATA></DATA> </MCAST-MSG>";
 
-            // Waits while _listening is false, so a call made after closing never returns. Callers
-            // on the worker thread leave the loop first.
-            while (!_listening)
-                Thread.Sleep(50);
+            // Nothing is sent once the window has closed
+            if (!_listening)
+                return;
 
             if (Globals.COMM_TYPE == "MULTICAST")
             {
@@ -286,6 +285,8 @@ namespace CALRILIO
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new VoidCallback(RefreshTimeoutErrorMsg));
                 this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
                 _refreshTime = -1;
+                // The periodic queries resume
+                _refreshBtnClicked = false;
             }
         }
 
@@ -515,9 +516,8 @@ namespace CALRILIO
         }
 
         /// <summary>
-        /// Reads the first line of the refresh-rate file. If the file is missing or unreadable,
-        /// both the box and _refreshRate are set to 5 seconds. Text that is not a number still
-        /// reaches the box before parsing fails.
+        /// Reads the first line of the refresh-rate file. If the file is missing or unreadable, or
+        /// its text is not a number, both the box and _refreshRate are set to 5 seconds.
         /// </summary>
         private void LoadRefreshRate()
         {
@@ -526,13 +526,13 @@ namespace CALRILIO
             {
                 StreamReader sr = new StreamReader(Globals.INSTALL_PATH + "Initializations\\NdeRefreshRate.ini");
                 temp = sr.ReadLine();
+                sr.Close();
                 RefreshTextBox.Text = temp;
                 _refreshRate = Int32.Parse(temp);
-                sr.Close();
             }
             catch
             {
-                RefreshTextBox.Text = temp;
+                RefreshTextBox.Text = "5";
                 _refreshRate = 5;
             }
         }
