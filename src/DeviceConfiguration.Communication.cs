@@ -82,7 +82,7 @@ namespace CALRILIO
         private int GetTicks()
         {
             // Whole seconds, folded into int range
-            return (int)((DateTime.Now.Ticks / 10000000) % int.MaxValue);
+            return (int)((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) % int.MaxValue);
         }
 
         private void RefreshTimeoutErrorMsg()
@@ -195,7 +195,7 @@ namespace CALRILIO
         {
             Globals.LogTimestamp("DeviceConfiguration->ClientPacketProcessor() started");
 
-            long cur_time_s = (DateTime.Now.Ticks/10000000);
+            long cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
 
             while (Globals.CLIENT.Connected)
             {
@@ -215,13 +215,13 @@ namespace CALRILIO
                 while (_idleMode) Thread.Sleep(100);
 
                 // reset status auto-polling timer if this function just called
-                if (_refreshBtnClicked) cur_time_s = (DateTime.Now.Ticks/10000000);
+                if (_refreshBtnClicked) cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
 
                 // send status query if Devices Network tab exposed and auto-polling timer exceeded
-                if (_ndeTabFocus && ((DateTime.Now.Ticks/10000000) - cur_time_s) >= _refreshRate)
+                if (_ndeTabFocus && ((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) - cur_time_s) >= _refreshRate)
                 {
                     SenderCMD11Q();
-                    cur_time_s = (DateTime.Now.Ticks/10000000);
+                    cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
                 }
 
                 CheckManualRefreshTimeout();
@@ -385,7 +385,7 @@ namespace CALRILIO
         {
             Globals.LogTimestamp("DeviceConfiguration->DevCfgPacketProcessor() started");
 
-            long cur_time_s = (DateTime.Now.Ticks/10000000);
+            long cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
 
             // _listenerReady tells the sender methods that queued replies will be consumed.
             // Multicast senders spin on it before sending, so they wait until this loop is
@@ -408,15 +408,15 @@ namespace CALRILIO
                 while (_idleMode) Thread.Sleep(250);
 
                 // reset status auto-polling timer if this function just called
-                if (_refreshBtnClicked) cur_time_s = (DateTime.Now.Ticks/10000000);
+                if (_refreshBtnClicked) cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
 
                 // send status query if auto-polling timer exceeded
-                if (((DateTime.Now.Ticks/10000000) - cur_time_s) >= _refreshRate)
+                if (((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) - cur_time_s) >= _refreshRate)
                 {
                     // The poll also resets the fields through the Dispatcher before it sends.
                     // _refreshRate controls how often the form is cleared and refilled.
                     SenderCMD11Q();
-                    cur_time_s = (DateTime.Now.Ticks/10000000);
+                    cur_time_s = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
                 }
 
                 CheckManualRefreshTimeout();

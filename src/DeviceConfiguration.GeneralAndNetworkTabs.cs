@@ -278,32 +278,32 @@ namespace CALRILIO
                 // in the manual branch. The two brushes must stay paired this way so the disabled
                 // look is undone.
                 SearchPathTextBox.IsEnabled = false;
-                PrimaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
                 DnsPrimary1of4.IsEnabled = false;
                 DnsPrimary2of4.IsEnabled = false;
                 DnsPrimary3of4.IsEnabled = false;
                 DnsPrimary4of4.IsEnabled = false;
-                PrimaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                PrimaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                PrimaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
 
-                SecondaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
                 DnsSecondary1of4.IsEnabled = false;
                 DnsSecondary2of4.IsEnabled = false;
                 DnsSecondary3of4.IsEnabled = false;
                 DnsSecondary4of4.IsEnabled = false;
-                SecondaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                SecondaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                SecondaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
 
                 DnsTertiary1of4.IsEnabled = false;
                 DnsTertiary2of4.IsEnabled = false;
                 DnsTertiary3of4.IsEnabled = false;
                 DnsTertiary4of4.IsEnabled = false;
-                TertiaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush1;
+                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
 
 
                 // This overrides the "False" set for static mode, so the value that counts is
@@ -320,32 +320,32 @@ namespace CALRILIO
                 // Manual DNS re-enables the search path and all three DNS rows. Their existing
                 // text is kept, and these handlers do not clear it when automatic DNS is chosen.
                 SearchPathTextBox.IsEnabled = true;
-                PrimaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
                 DnsPrimary1of4.IsEnabled = true;
                 DnsPrimary2of4.IsEnabled = true;
                 DnsPrimary3of4.IsEnabled = true;
                 DnsPrimary4of4.IsEnabled = true;
-                PrimaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                PrimaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                PrimaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
 
-                SecondaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
                 DnsSecondary1of4.IsEnabled = true;
                 DnsSecondary2of4.IsEnabled = true;
                 DnsSecondary3of4.IsEnabled = true;
                 DnsSecondary4of4.IsEnabled = true;
-                SecondaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                SecondaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                SecondaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
 
-                TertiaryDnsBorder.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
                 DnsTertiary1of4.IsEnabled = true;
                 DnsTertiary2of4.IsEnabled = true;
                 DnsTertiary3of4.IsEnabled = true;
                 DnsTertiary4of4.IsEnabled = true;
-                TertiaryDot1of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                TertiaryDot2of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
-                TertiaryDot3of3.Background = (Brush)DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
 
 
 

@@ -15,9 +15,9 @@ namespace CALRILIO
 
             // Labels and buttons
             Title = Globals.LANGUAGE_TABLE[111];
-            SelectIpAddrLabel.Content = (string)Globals.LANGUAGE_TABLE[112];
-            OkButton.Content = (string)Globals.LANGUAGE_TABLE[40];
-            CloseButton.Content = (string)Globals.LANGUAGE_TABLE[41];
+            SelectIpAddrLabel.Content = Globals.LANGUAGE_TABLE[112];
+            OkButton.Content = Globals.LANGUAGE_TABLE[40];
+            CloseButton.Content = Globals.LANGUAGE_TABLE[41];
 
             string hostName = Dns.GetHostName(); // Retrive the Name of HOST
 

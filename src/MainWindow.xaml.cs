@@ -386,7 +386,7 @@ namespace CALRILIO
                 string[] tokens = readFile.ReadLine().Split('|');
                 // Setting the slider raises ValueChanged, which rewrites RefreshRate.ini through
                 // RefreshRateChanged.
-                TransmissionSlider.Value = (double)Convert.ToInt32(tokens[0]);
+                TransmissionSlider.Value = Convert.ToInt32(tokens[0]);
 
                 if (tokens[1] == "SEC")
                 {
@@ -722,7 +722,7 @@ namespace CALRILIO
                 finally
                 {
                     if (xReader != null)
-                        ((IDisposable)xReader).Dispose();
+                        xReader.Dispose();
                 }
             }
             catch
@@ -787,7 +787,7 @@ namespace CALRILIO
             finally
             {
                 if (xReader != null)
-                    ((IDisposable)xReader).Dispose();
+                    xReader.Dispose();
             }
 
             // An empty primary configuration falls back to the alternate one, and then to the

@@ -166,7 +166,7 @@ namespace CALRILIO
         int GetTicks()
         {
             // Whole seconds, folded into int range
-            return (int)((DateTime.Now.Ticks / 10000000) % int.MaxValue);
+            return (int)((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) % int.MaxValue);
         }
 
         void RefreshTimeoutErrorMsg()
@@ -208,7 +208,7 @@ namespace CALRILIO
             Globals.LogTimestamp("NdeLockLinking->PacketProcessor() started");
             long timer = _timeoutLen;
             long tempTicks = 0;
-            long refreshTicks = DateTime.Now.Ticks / 10000000;
+            long refreshTicks = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
             while (_listening)
             {
                 if (Globals.COMM_TYPE == "MULTICAST")
@@ -270,16 +270,16 @@ namespace CALRILIO
 
                 // A pending manual refresh or link keeps resetting the poll clock, so an automatic
                 // poll does not fire on top of the manual one.
-                if (_refreshBtnClicked || _linkBtnClicked) refreshTicks = DateTime.Now.Ticks / 10000000;
+                if (_refreshBtnClicked || _linkBtnClicked) refreshTicks = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                 try
                 {
-                    // Ticks / 10000000 is whole seconds. With _refreshRate 5, a poll goes out
+                    // Ticks / TicksPerSecond is whole seconds. With _refreshRate 5, a poll goes out
                     // every 5 seconds.
-                    if ((DateTime.Now.Ticks / 10000000 - refreshTicks) >= _refreshRate)
+                    if ((DateTime.Now.Ticks / TimeSpan.TicksPerSecond - refreshTicks) >= _refreshRate)
                     {
                         this.Dispatcher.Invoke((VoidCallback)ClearTextBoxes);
                         SenderCMD12Q();
-                        refreshTicks = DateTime.Now.Ticks / 10000000;
+                        refreshTicks = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                     }
                 }
                 catch { }
@@ -490,19 +490,19 @@ namespace CALRILIO
 
         /// <summary>
         /// The COUNT element gives how many '|'-separated records follow. Each record is
-        /// '.'-separated as channel.pim.comm.nde.link.m, and only the record matching this dialog's
+        /// '.'-separated as channel.pim.comm.nde.link.oem, and only the record matching this dialog's
         /// channel, pim and nde updates the display. A malformed record throws out of this method,
         /// so the window re-enable and flag resets at the end are skipped.
         /// </summary>
         void CMD_12_R(string packet)
         {
             int count = 0;
-            string a = "";
-            string p = "";
-            bool c = false;
-            string n = "";
-            bool l = false;
-            string m = "";
+            string channel = "";
+            string pim = "";
+            bool comm = false;
+            string nde = "";
+            bool linked = false;
+            string oem = "";
 
             using (XmlReader reader = XmlReader.Create(new StringReader(packet)))
             {
@@ -520,16 +520,16 @@ namespace CALRILIO
                 {
                     string temp = stringSeps[i];
                     string[] innerStringSeps = temp.Split('.');
-                    a = innerStringSeps[0].ToString();
-                    p = innerStringSeps[1].ToString();
-                    c = innerStringSeps[2] == "1" ? true : false;
-                    n = innerStringSeps[3].ToString();
-                    l = innerStringSeps[4] == "1" ? true : false;
-                    m = innerStringSeps[5] == "?" ? Globals.LANGUAGE_TABLE[164] : innerStringSeps[5];
+                    channel = innerStringSeps[0];
+                    pim = innerStringSeps[1];
+                    comm = innerStringSeps[2] == "1";
+                    nde = innerStringSeps[3];
+                    linked = innerStringSeps[4] == "1";
+                    oem = innerStringSeps[5] == "?" ? Globals.LANGUAGE_TABLE[164] : innerStringSeps[5];
 
-                    if (a == _channel && p == _pim && n == _nde)
+                    if (channel == _channel && pim == _pim && nde == _nde)
                     {
-                        this.Dispatcher.Invoke((BoolBoolCallback)UpdateTextBoxes, c, l);
+                        this.Dispatcher.Invoke((BoolBoolCallback)UpdateTextBoxes, comm, linked);
                         // A pending Link click acts only after fresh status arrives, so the
                         // link-or-unlink choice rests on current state.
                         if (_linkBtnClicked) this.Dispatcher.Invoke((VoidCallback)AttemptLinkingMode);

@@ -262,7 +262,7 @@ namespace CALRILIO
             // Whole seconds since 0001-01-01, because one tick is 100 ns, folded into int range.
             // For example, 638,000,000,000,000,000 ticks gives 63,800,000,000 s, and then the
             // modulo is taken.
-            return (int)((DateTime.Now.Ticks / 10000000) % int.MaxValue);
+            return (int)((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) % int.MaxValue);
         }
 
         private void RefreshTimeoutErrorMsg()
@@ -298,7 +298,7 @@ namespace CALRILIO
         {
             Globals.LogTimestamp("WapmConfiguration->PacketProcessor() started");
             // Time of the last query, in whole seconds.
-            long ticks = (DateTime.Now.Ticks / 10000000);
+            long ticks = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
             bool bIni = true;
 
             while (_listening)
@@ -343,12 +343,12 @@ namespace CALRILIO
                 // While a manual refresh is pending, the timer is kept reset so that no periodic
                 // query overlaps it.
                 if (_refreshBtnClicked)
-                    ticks = (DateTime.Now.Ticks / 10000000);
+                    ticks = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
 
-                if ((DateTime.Now.Ticks / 10000000) - ticks >= _refreshRate)
+                if ((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) - ticks >= _refreshRate)
                 {
                     SenderCMD12Q();
-                    ticks = (DateTime.Now.Ticks / 10000000);
+                    ticks = (DateTime.Now.Ticks / TimeSpan.TicksPerSecond);
                 }
 
                 CheckManualRefreshTimeout();
@@ -484,12 +484,12 @@ namespace CALRILIO
                 {
                     string[] tuple = tuples[entry].Split('.');
 
-                    _channel = tuple[0].ToString();
-                    _pim = tuple[1].ToString();
-                    _comm = (tuple[2] == "1" ? true : false);
-                    _wapm = tuple[3].ToString();
-                    _linking = (tuple[4] == "1" ? true : false);
-                    _oem = ((tuple[5] == "?" ? Globals.LANGUAGE_TABLE[164] : tuple[5]));
+                    _channel = tuple[0];
+                    _pim = tuple[1];
+                    _comm = tuple[2] == "1";
+                    _wapm = tuple[3];
+                    _linking = tuple[4] == "1";
+                    _oem = tuple[5] == "?" ? Globals.LANGUAGE_TABLE[164] : tuple[5];
                     // Only tuples for this window's channel and gateway update a row. Others are
                     // parsed and dropped. Int32.Parse throws on a non-numeric module number, and
                     // XmlParser's catch ends the rest of the packet.
