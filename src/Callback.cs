@@ -34,7 +34,7 @@ namespace CALRILIO
     /// Each string is paired with the control listed just before it; keep the argument order intact
     /// when invoking.
     /// </summary>
-    public delegate void NdeLabelsCallback(Label num, bool a, TextBox comm, Label low, string str1, Label high, string str2, Button bt, string b);
+    public delegate void NdeLabelsCallback(Label num, bool numEnabled, TextBox comm, Label low, string lowText, Label high, string highText, Button bt, string commState);
 
     public delegate void SolidColorBrushCallback(SolidColorBrush s);
 

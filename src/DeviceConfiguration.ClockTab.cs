@@ -353,7 +353,7 @@ namespace CALRILIO {
                 tz.var = words[2];
                 tz.dst = words[3];
                 timezonesTable.Add(int.Parse(words[0]), tz);
-                timezonesTable2.Add(words[2], tz);
+                timezonesByVar.Add(words[2], tz);
             }
             //STM-32 receives timezone ID in reverse order.
             int i = timezonesTable.Count;
@@ -362,15 +362,15 @@ namespace CALRILIO {
             for (; i > 0; i--) TimezoneComboBox.Items.Add(TzIdConverter(timezonesTable[i].id) + ".\t" + timezonesTable[i].desc);
             file.Close();
             //Read all PC timezones into "PC timezones" table
-            StreamReader file2 = new StreamReader(Globals.INSTALL_PATH + "Timezones\\pcTimezones.txt", Encoding.Default);
-            while ((str = file2.ReadLine()) != null) {
+            StreamReader pcTimezonesFile = new StreamReader(Globals.INSTALL_PATH + "Timezones\\pcTimezones.txt", Encoding.Default);
+            while ((str = pcTimezonesFile.ReadLine()) != null) {
                 words = str.Split(new char[] { '|' });
                 // The key is the Windows display name, which SynchronizeToPcClock later looks up
                 // through TimeZoneInfo.Local.DisplayName. The stored value is an ID that goes
                 // through TzIdConverter.
                 pcTimezonesTable.Add(words[1], int.Parse(words[0]));
             }
-            file2.Close();
+            pcTimezonesFile.Close();
         }
 
         private void ConvertHour(string hour) {

@@ -434,7 +434,7 @@ namespace CALRILIO
         #endregion
 
         #region Ethernet Communication Methods and Utilities
-        private void SenderCMD01Q() /* Security? */
+        private void SenderCMD01Q() /* General settings */
         {
             string msg = "<?xml version=\"1.0\"?>" +
                         "<MCAST-MSG>" +
@@ -507,7 +507,7 @@ namespace CALRILIO
             
         }
 
-        private void SenderCMD02Q() /* Sign On */
+        private void SenderCMD02Q() /* Network settings */
         {
             string msg =
                         "<?xml version=\"1.0\"?>" +
@@ -577,7 +577,7 @@ namespace CALRILIO
             _strTns = Globals.UpdateTns(++_intTns);
         }
 
-        private void SenderCMD04Q() /* Confirm Credentials */
+        private void SenderCMD04Q() /* Server settings */
         {
             string msg =
                         "<?xml version=\"1.0\"?>" +
@@ -646,7 +646,7 @@ namespace CALRILIO
             _strTns = Globals.UpdateTns(++_intTns);            
         }
         
-        private void SenderCMD09Q() /* Device Discovery */
+        private void SenderCMD09Q() /* Clock settings */
         {
             // 09 Q messages to the device should be changed to:
             // DEST header should be FFFFFFFFFFFF
@@ -705,7 +705,7 @@ namespace CALRILIO
             _strTns = Globals.UpdateTns(++_intTns);
         }
 
-        private void SenderCMD11Q() /* Device Network Configuration */
+        private void SenderCMD11Q() /* Lock modules */
         {
             // The fields are reset on the UI thread before the query goes out, so stale values are
             // not mixed with the reply. Invoke blocks until the reset finishes.

@@ -270,15 +270,15 @@ namespace CALRILIO
                     string TZ_VAR = "";
                     // The loop copies every character but the last, so "ESTX" becomes "EST"; an
                     // empty string stays empty because the bound is -1. The trimmed value is the
-                    // key into timezonesTable2.
+                    // key into timezonesByVar.
                     for (int i = 0; i < DevCfgGlobals.clkTzVar.Count() - 1; i++)
                         TZ_VAR = TZ_VAR + DevCfgGlobals.clkTzVar[i];        //removes last letter
                     DevCfgGlobals.clkTzVar = TZ_VAR;
                     // When the key is missing or clkTzVar is null, the catch leaves clkTzId and
                     // clkIsdst as read from the reply, so a device that sent TZ-ID -1 still
                     // reaches the lookup below.
-                    DevCfgGlobals.clkTzId = timezonesTable2[DevCfgGlobals.clkTzVar].id.ToString();
-                    DevCfgGlobals.clkIsdst = timezonesTable2[DevCfgGlobals.clkTzVar].dst;
+                    DevCfgGlobals.clkTzId = timezonesByVar[DevCfgGlobals.clkTzVar].id.ToString();
+                    DevCfgGlobals.clkIsdst = timezonesByVar[DevCfgGlobals.clkTzVar].dst;
                 }catch{                    
                 }
                 
@@ -316,11 +316,11 @@ namespace CALRILIO
                         // Each line is split on '|' and read as id, description, TZ-VAR and DST
                         // flag at indexes 0 to 3. A line with fewer than four fields throws here,
                         // outside any catch. The reader is closed after the loop.
-                        StreamReader streamReader01 = new StreamReader(DevCfgGlobals.TIMEZONE_LANGUAGE_FILE, System.Text.Encoding.Default);
+                        StreamReader timezoneFile = new StreamReader(DevCfgGlobals.TIMEZONE_LANGUAGE_FILE, System.Text.Encoding.Default);
                         string line;
                         string[] timezoneLineItems;
 
-                        while ((line = streamReader01.ReadLine()) != null)
+                        while ((line = timezoneFile.ReadLine()) != null)
                         {
                             timezoneLineItems = line.Split('|');
                             if (DevCfgGlobals.clkTzVar == timezoneLineItems[2])        //TZ_VAR
@@ -343,7 +343,7 @@ namespace CALRILIO
                                 break;
                             }
                         }
-                        streamReader01.Close();
+                        timezoneFile.Close();
                     }
 
                     // int.Parse throws if clkTzId is still "N/A", empty or non-numeric. Nothing in

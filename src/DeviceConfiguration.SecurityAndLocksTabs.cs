@@ -215,17 +215,17 @@ namespace CALRILIO
             for (int i = 0; i < 256 - enc_str.Length; i++)
                 pwd_sb.Append('0');
 
-            string p = FormatPasswordString(new_pwd);
+            string fmt_pwd = FormatPasswordString(new_pwd);
             String num_str;
-            if (p.Length < 10)
+            if (fmt_pwd.Length < 10)
             {
-                StringBuilder bb = new StringBuilder("0", 2);
-                bb.Append(p.Length.ToString());
-                num_str = bb.ToString();
+                StringBuilder len_sb = new StringBuilder("0", 2);
+                len_sb.Append(fmt_pwd.Length.ToString());
+                num_str = len_sb.ToString();
             }
             else
             {
-                num_str = p.Length.ToString();
+                num_str = fmt_pwd.Length.ToString();
             }
 
             num_str = Encrypt_AES128_ECB_PKCS7(num_str);
@@ -331,18 +331,18 @@ namespace CALRILIO
             Regex pattern0 = new Regex(@"^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*[!#$%^*()_+{}|;':,./?])[a-zA-Z0-9!#$%^*()_+{}|;':,./?]{8,32}$");
             Regex pattern1 = new Regex(@"^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*[!@#$%^*()_+{}|;':,./?])[a-zA-Z0-9!@#$%^*()_+{}|;':,./?]{8,32}$");
 
-            bool x = false;
+            bool strongPassword = false;
 
             if (DevCfgGlobals.boardType == 1)
             {
-                x = pattern1.IsMatch(NewPasswordBox0.Password);
+                strongPassword = pattern1.IsMatch(NewPasswordBox0.Password);
             }
             else
             {
-                x = pattern0.IsMatch(NewPasswordBox0.Password);
+                strongPassword = pattern0.IsMatch(NewPasswordBox0.Password);
             }
 
-            if (x)
+            if (strongPassword)
             {
                 if (NewPasswordBox0.Password == NewPasswordBox1.Password)
                 {
@@ -535,15 +535,15 @@ namespace CALRILIO
 
         /// <summary>
         /// Shows one gateway's row from CMD_11_R: its number (DevCfgGlobals.pimNum), comm state
-        /// b ("1" turns the box green; ResetAllFields greys it), low and high, and its button.
+        /// ("1" turns the box green; ResetAllFields greys it), low and high, and its button.
         /// </summary>
-        private void UpdateNdeLabels(Label num, bool a, TextBox comm, Label low, string str1, Label high, string str2, Button bt, string b)
+        private void UpdateNdeLabels(Label num, bool numEnabled, TextBox comm, Label low, string lowText, Label high, string highText, Button bt, string commState)
         {
             num.Content = DevCfgGlobals.pimNum;
-            num.IsEnabled = a;
-            if (b == "1") comm.Background = new SolidColorBrush(Colors.Green);
-            low.Content = str1;
-            high.Content = str2;
+            num.IsEnabled = numEnabled;
+            if (commState == "1") comm.Background = new SolidColorBrush(Colors.Green);
+            low.Content = lowText;
+            high.Content = highText;
             bt.IsEnabled = true;
         }
 

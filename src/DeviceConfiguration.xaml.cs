@@ -29,7 +29,7 @@ namespace CALRILIO
         private volatile bool _allowPasswordChange = true;
 
         Dictionary<int, Timezone> timezonesTable = new Dictionary<int, Timezone>();
-        Dictionary<string, Timezone> timezonesTable2 = new Dictionary<string, Timezone>();
+        Dictionary<string, Timezone> timezonesByVar = new Dictionary<string, Timezone>();
         Dictionary<string, int> pcTimezonesTable = new Dictionary<string, int>();
 
         volatile string _serialNo;

@@ -588,54 +588,54 @@ namespace CALRILIO
             Globals.COL06_PHYSICALADDRESS.Header = "Physical Address";
             Globals.COL06_PHYSICALADDRESS.Width = 0;
             Globals.COL06_PHYSICALADDRESS.DisplayMemberBinding = new System.Windows.Data.Binding("phyAddr");
-            Globals.GV0.Columns.Add(Globals.COL06_PHYSICALADDRESS);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL06_PHYSICALADDRESS);
 
             Globals.COL07_LOGICALNAME.Header = "Logical Name";
             Globals.COL07_LOGICALNAME.Width = 0;
             Globals.COL07_LOGICALNAME.DisplayMemberBinding = new System.Windows.Data.Binding("logName");
-            Globals.GV0.Columns.Add(Globals.COL07_LOGICALNAME);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL07_LOGICALNAME);
 
             Globals.COL08_LOCATION.Header = "Location";
             Globals.COL08_LOCATION.Width = 0;
             Globals.COL08_LOCATION.DisplayMemberBinding = new System.Windows.Data.Binding("location");
-            Globals.GV0.Columns.Add(Globals.COL08_LOCATION);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL08_LOCATION);
 
             Globals.COL09_TIMEZONE.Header = "Timezone";
             Globals.COL09_TIMEZONE.Width = 0;
             Globals.COL09_TIMEZONE.DisplayMemberBinding = new System.Windows.Data.Binding("timezone");
-            Globals.GV0.Columns.Add(Globals.COL09_TIMEZONE);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL09_TIMEZONE);
 
             Globals.COL10_KERNEL.Header = "Kernel";
             Globals.COL10_KERNEL.Width = 0;
             Globals.COL10_KERNEL.DisplayMemberBinding = new System.Windows.Data.Binding("kernel");
-            Globals.GV0.Columns.Add(Globals.COL10_KERNEL);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL10_KERNEL);
 
             Globals.COL00_DEVICETYPE.Header = "Device Type";
             Globals.COL00_DEVICETYPE.Width = 240;
             Globals.COL00_DEVICETYPE.DisplayMemberBinding = new System.Windows.Data.Binding("deviceType");
-            Globals.GV0.Columns.Add(Globals.COL00_DEVICETYPE);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL00_DEVICETYPE);
 
             Globals.COL01_SERIALNUMBER.Header = "Serial Number";
             Globals.COL01_SERIALNUMBER.Width = 130;
             Globals.COL01_SERIALNUMBER.DisplayMemberBinding = new System.Windows.Data.Binding("serialNo");
-            Globals.GV0.Columns.Add(Globals.COL01_SERIALNUMBER);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL01_SERIALNUMBER);
 
             Globals.COL02_IPADDRESS.Header = "IP Address";
             Globals.COL02_IPADDRESS.Width = 170;
             Globals.COL02_IPADDRESS.DisplayMemberBinding = new System.Windows.Data.Binding("ipAddress");
-            Globals.GV0.Columns.Add(Globals.COL02_IPADDRESS);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL02_IPADDRESS);
 
             Globals.COL03_SERVERCONFIG.Header = "Server Configuration";
             Globals.COL03_SERVERCONFIG.Width = 170;
             Globals.COL03_SERVERCONFIG.DisplayMemberBinding = new System.Windows.Data.Binding("serverConfig");
-            Globals.GV0.Columns.Add(Globals.COL03_SERVERCONFIG);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL03_SERVERCONFIG);
 
             Globals.COL05_DEVICEID.Header = "MAC Address";
             Globals.COL05_DEVICEID.Width = 170;
             Globals.COL05_DEVICEID.DisplayMemberBinding = new System.Windows.Data.Binding("deviceId");
-            Globals.GV0.Columns.Add(Globals.COL05_DEVICEID);
+            Globals.DEVICES_GRIDVIEW.Columns.Add(Globals.COL05_DEVICEID);
 
-            // COL11 and COL04 get headers and bindings but are not added to GV0 here.
+            // COL11 and COL04 get headers and bindings but are not added to DEVICES_GRIDVIEW here.
             Globals.COL11_ENCRYPTION.Header = "Encryption";
             Globals.COL11_ENCRYPTION.Width = 100;
             Globals.COL11_ENCRYPTION.DisplayMemberBinding = new System.Windows.Data.Binding("encrypted");
@@ -644,20 +644,20 @@ namespace CALRILIO
             Globals.COL04_STATUS.Width = 140;
             Globals.COL04_STATUS.DisplayMemberBinding = new System.Windows.Data.Binding("status");
 
-            DevicesListView.View = Globals.GV0;
+            DevicesListView.View = Globals.DEVICES_GRIDVIEW;
 
 
             Globals.COL0_NICNAME.Header = "Network Interface Card";
             Globals.COL0_NICNAME.Width = 230;
             Globals.COL0_NICNAME.DisplayMemberBinding = new System.Windows.Data.Binding("nicName");
-            Globals.GV1.Columns.Add(Globals.COL0_NICNAME);
+            Globals.NICS_GRIDVIEW.Columns.Add(Globals.COL0_NICNAME);
 
             Globals.COL1_NICIP.Header = "IP Address";
             Globals.COL1_NICIP.Width = 103;
             Globals.COL1_NICIP.DisplayMemberBinding = new System.Windows.Data.Binding("nicIp");
-            Globals.GV1.Columns.Add(Globals.COL1_NICIP);
+            Globals.NICS_GRIDVIEW.Columns.Add(Globals.COL1_NICIP);
 
-            NicsListView.View = Globals.GV1;
+            NicsListView.View = Globals.NICS_GRIDVIEW;
         }
         /// <summary>
         /// The incoming text is either the loopback marker or a multicast XML message. Every
@@ -750,8 +750,8 @@ namespace CALRILIO
             String prodId, deviceType, prodInfo, logName, serialNum, location, timeZone, ipAddr;
             String method, methodInfo, altSrvConfig, srvConfig, methodExtra, kernel;
 
-            int index = 0;
-            int index2 = 0;
+            int phyIndex = 0;
+            int macIndex = 0;
             // The template is 17 characters long. Two hex digits are copied per group and the dash
             // between groups is skipped. For example, "001122AABBCC" becomes "00-11-22-AA-BB-CC".
             // phyAddr needs at least 12 characters.
@@ -759,9 +759,9 @@ namespace CALRILIO
             for (int j = 0; j < 6; j++)
             {
                 for (int i = 0; i < 2; i++)
-                    mac[index2++] = phyAddr[index++];
+                    mac[macIndex++] = phyAddr[phyIndex++];
 
-                index2++; // over jump cause I have a dash
+                macIndex++; // over jump cause I have a dash
             }
 
             xReader = XmlReader.Create(new StringReader(xml));
@@ -1610,61 +1610,61 @@ namespace CALRILIO
                     _sortAscending = !_sortAscending;
 
                 // Copy the devices from the table into an array
-                Device[] array;
+                Device[] sortedDevices;
 
                 int index = 0;
                 lock (MainWindow.devicesTable)
                 {
-                    array = new Device[MainWindow.devicesTable.Count];
+                    sortedDevices = new Device[MainWindow.devicesTable.Count];
                     foreach (KeyValuePair<string, Device> dev in MainWindow.devicesTable)
-                        array[index++] = dev.Value;
+                        sortedDevices[index++] = dev.Value;
                 }
 
                 // Sorting the list
                 Device temp;
                 // This is a bubble sort that always produces ascending order. Pairs that are equal
                 // (compare result 0) are also swapped.
-                for (int i = 1; i < array.Length; i++)  
+                for (int i = 1; i < sortedDevices.Length; i++)  
                 {
-                    for (int j = 0; j < (array.Length - i); j++)
+                    for (int j = 0; j < (sortedDevices.Length - i); j++)
                     {
                         bool forceBubbleDown = false;
 
                         // LUMPED SORTING
-                        if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[4]) && array[j].deviceType.CompareTo(array[j + 1].deviceType) >= 0)
+                        if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[4]) && sortedDevices[j].deviceType.CompareTo(sortedDevices[j + 1].deviceType) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[5]) && array[j].serialNo.CompareTo(array[j + 1].serialNo) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[5]) && sortedDevices[j].serialNo.CompareTo(sortedDevices[j + 1].serialNo) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[6]) && array[j].ipAddress.CompareTo(array[j + 1].ipAddress) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[6]) && sortedDevices[j].ipAddress.CompareTo(sortedDevices[j + 1].ipAddress) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[7]) && array[j].serverConfig.CompareTo(array[j + 1].serverConfig) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[7]) && sortedDevices[j].serverConfig.CompareTo(sortedDevices[j + 1].serverConfig) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[8]) && array[j].status.CompareTo(array[j + 1].status) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[8]) && sortedDevices[j].status.CompareTo(sortedDevices[j + 1].status) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[9]) && array[j].deviceId.CompareTo(array[j + 1].deviceId) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[9]) && sortedDevices[j].deviceId.CompareTo(sortedDevices[j + 1].deviceId) >= 0)
                         {
                             forceBubbleDown = true;
                         }
-                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[48]) && array[j].encrypted.ToString().CompareTo(array[j + 1].encrypted.ToString()) >= 0)
+                        else if (column.Column.Header.ToString().Contains(Globals.LANGUAGE_TABLE[48]) && sortedDevices[j].encrypted.ToString().CompareTo(sortedDevices[j + 1].encrypted.ToString()) >= 0)
                         {
                             forceBubbleDown = true;
                         }
 
                         if (forceBubbleDown)
                         {
-                            temp = array[j];
-                            array[j] = array[j + 1];
-                            array[j + 1] = temp;
+                            temp = sortedDevices[j];
+                            sortedDevices[j] = sortedDevices[j + 1];
+                            sortedDevices[j + 1] = temp;
                         }
                     }
                 }
@@ -1674,7 +1674,7 @@ namespace CALRILIO
 
                 // Displaying the array of Devices in the correct order
                 int start = 0;
-                int end = array.Length - 1;
+                int end = sortedDevices.Length - 1;
 
                 // To display it in descending order, reverse it...
                 if (_sortAscending == false)
@@ -1682,20 +1682,20 @@ namespace CALRILIO
                     // Descending order is produced by reversing the ascending array in place.
                     while (start < end)
                     {
-                        temp = array[start];
-                        array[start++] = array[end];
-                        array[end--] = temp;
+                        temp = sortedDevices[start];
+                        sortedDevices[start++] = sortedDevices[end];
+                        sortedDevices[end--] = temp;
                     }
                 }
 
                 // Finally display it LOCALLY ONLY
                 DevicesListView.Items.Clear();
 
-                for (int i = 0; i < array.Length; i++ )
+                for (int i = 0; i < sortedDevices.Length; i++ )
                 {
                     // The rows go through addDevicesListView, so the search filter and the
                     // insertion ordering apply again as they are added.
-                    addDevicesListView(array[i]);
+                    addDevicesListView(sortedDevices[i]);
                 }
 
                 // HACK: Restore the user selected item if it exists
@@ -2037,20 +2037,20 @@ namespace CALRILIO
                     }
 
                     bool ok = true;
-                    int l = j;
+                    int pos = j;
                     for (int k = 0; k < word.Length; k++)
                     {
 
                         bool isMatch = false;
 
-                        int one = word[k];
-                        int two = strsToSeach[i][l++];
-                        if (one != two)
+                        int wordChar = word[k];
+                        int textChar = strsToSeach[i][pos++];
+                        if (wordChar != textChar)
                         {
                             // Code 65 to 90 ('A' to 'Z') plus 32 gives the lowercase letter, so
                             // "Ab" matches "aB".
-                            if (one >= 65 && one <= 90 && one + 32 == two) isMatch = true;
-                            else if (one >= 97 && one <= 122 && one - 32 == two) isMatch = true;
+                            if (wordChar >= 65 && wordChar <= 90 && wordChar + 32 == textChar) isMatch = true;
+                            else if (wordChar >= 97 && wordChar <= 122 && wordChar - 32 == textChar) isMatch = true;
 
                             if (!isMatch) { ok = false; break; }
                         }

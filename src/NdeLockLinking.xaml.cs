@@ -115,14 +115,14 @@ namespace CALRILIO
 
         void LoadRefreshRate()
         {
-            string a = "5";
+            string rate = "5";
             try
             {
                 StreamReader sr = new StreamReader(Globals.INSTALL_PATH + @"Initializations\NdeRefreshRate.ini");
-                a = sr.ReadLine();
+                rate = sr.ReadLine();
                 sr.Close();
-                RefreshTextBox.Text = a;
-                _refreshRate = int.Parse(a);
+                RefreshTextBox.Text = rate;
+                _refreshRate = int.Parse(rate);
             }
             catch
             {
@@ -637,36 +637,36 @@ namespace CALRILIO
 
         private void TimeoutLeftButton_Click(object sender, RoutedEventArgs e)
         {
-            int a = int.Parse(TimeoutTextBox.Text);
+            int timeout = int.Parse(TimeoutTextBox.Text);
             // The timeout is kept between 15 and 30 by the arrows, though a loaded file value
             // outside that range stays until it is changed.
-            if (a > 15) TimeoutTextBox.Dispatcher.Invoke((IntCallback)UpdateTimeoutTextBox, a - 1);
+            if (timeout > 15) TimeoutTextBox.Dispatcher.Invoke((IntCallback)UpdateTimeoutTextBox, timeout - 1);
             _timeoutLen = int.Parse(TimeoutTextBox.Text);
             _timeoutTimer = int.Parse(TimeoutTextBox.Text);
         }
 
         private void TimeoutRightButton_Click(object sender, RoutedEventArgs e)
         {
-            int a = int.Parse(TimeoutTextBox.Text);
-            if (a < 30) TimeoutTextBox.Dispatcher.Invoke((IntCallback)UpdateTimeoutTextBox, a + 1);
+            int timeout = int.Parse(TimeoutTextBox.Text);
+            if (timeout < 30) TimeoutTextBox.Dispatcher.Invoke((IntCallback)UpdateTimeoutTextBox, timeout + 1);
             _timeoutLen = int.Parse(TimeoutTextBox.Text);
             _timeoutTimer = int.Parse(TimeoutTextBox.Text);
         }
 
         private void LeftButton_Click(object sender, RoutedEventArgs e)
         {
-            int a = int.Parse(RefreshTextBox.Text);
+            int rate = int.Parse(RefreshTextBox.Text);
             // The refresh rate is kept between 2 and 10 seconds by the arrows and is saved on
             // every change.
-            if (a > 2) RefreshTextBox.Dispatcher.Invoke((IntCallback)UpdateRefreshTextBox, a - 1);
+            if (rate > 2) RefreshTextBox.Dispatcher.Invoke((IntCallback)UpdateRefreshTextBox, rate - 1);
             _refreshRate = int.Parse(RefreshTextBox.Text);
             SaveRefreshRate();
         }
 
         private void RightButton_Click(object sender, RoutedEventArgs e)
         {
-            int a = int.Parse(RefreshTextBox.Text);
-            if (a < 10) RefreshTextBox.Dispatcher.Invoke((IntCallback)UpdateRefreshTextBox, a + 1);
+            int rate = int.Parse(RefreshTextBox.Text);
+            if (rate < 10) RefreshTextBox.Dispatcher.Invoke((IntCallback)UpdateRefreshTextBox, rate + 1);
             _refreshRate = int.Parse(RefreshTextBox.Text);
             SaveRefreshRate();
         }

@@ -504,9 +504,9 @@ namespace CALRILIO
                 {
                     try
                     {
-                        string x = Globals.DecryptionHandler(Globals.PACKETQUEUE.Dequeue());
+                        string packet = Globals.DecryptionHandler(Globals.PACKETQUEUE.Dequeue());
 
-                        XmlParser(x);
+                        XmlParser(packet);
                     }
                     catch { }
                 }
