@@ -57,8 +57,8 @@ namespace CALRILIO {
                 int year = DateTime.Now.Year;
                 // Time is dropped here, so the calendar is only given the date.
                 DateTime dt = new DateTime(year, month, day);
-                DateTextBlock.Dispatcher.Invoke(new StringCallback(SetDateTextBox), new object[] { month.ToString() + " / " + day.ToString() + " / " + year.ToString() });
-                ComboBoxCalendar.Dispatcher.Invoke(new DateTimeCallback(SetComboBoxCalendar), new object[] { dt });
+                DateTextBlock.Dispatcher.Invoke(new StringCallback(SetDateTextBox), month.ToString() + " / " + day.ToString() + " / " + year.ToString());
+                ComboBoxCalendar.Dispatcher.Invoke(new DateTimeCallback(SetComboBoxCalendar), dt);
                 int hour = DateTime.Now.TimeOfDay.Hours;
                 string AmPm = "PM";
                 // Converts to 12-hour form. 0 becomes 12 AM, 12 stays 12 PM, and 13 becomes 1 PM.
@@ -71,12 +71,12 @@ namespace CALRILIO {
                 if (int.Parse(min) < 10) min = "0" + min;
                 string sec = DateTime.Now.TimeOfDay.Seconds.ToString();
                 if (int.Parse(sec) < 10) sec = "0" + sec;
-                HourTextBox.Dispatcher.Invoke(new StringCallback(SetHourTextBox), new object[] { hour.ToString() });
-                MinuteTextBox.Dispatcher.Invoke(new StringCallback(SetMinuteTextbox), new object[] { min });
-                SecondTextBox.Dispatcher.Invoke(new StringCallback(SetSecondTextbox), new object[] { sec });
-                AmPmTextBox.Dispatcher.Invoke(new StringCallback(SetAmPmTextBox), new object[] { AmPm });
+                HourTextBox.Dispatcher.Invoke(new StringCallback(SetHourTextBox), hour.ToString());
+                MinuteTextBox.Dispatcher.Invoke(new StringCallback(SetMinuteTextbox), min);
+                SecondTextBox.Dispatcher.Invoke(new StringCallback(SetSecondTextbox), sec);
+                AmPmTextBox.Dispatcher.Invoke(new StringCallback(SetAmPmTextBox), AmPm);
                 // A PC time zone that is not in pcTimezonesTable leaves the combo box as it is.
-                try { TimezoneComboBox.Dispatcher.Invoke(new IntCallback(SetTimezoneComboBox), new object[] { pcTimezonesTable[System.TimeZoneInfo.Local.DisplayName] }); } catch { }
+                try { TimezoneComboBox.Dispatcher.Invoke(new IntCallback(SetTimezoneComboBox), pcTimezonesTable[System.TimeZoneInfo.Local.DisplayName]); } catch { }
                 // Refreshes five times a second. The loop exits at most 200 ms after _stopPcClock
                 // is set.
                 Thread.Sleep(200);

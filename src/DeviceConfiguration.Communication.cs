@@ -116,7 +116,7 @@ namespace CALRILIO
                 // Invoke is synchronous and the dialog is modal, so the packet loop blocks until
                 // the user dismisses the reselect prompt.
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, (VoidCallback)RefreshTimeoutErrorMsg);
-                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
+                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), true);
                 _refreshTime = -1;
                 // The periodic status queries resume
                 _refreshBtnClicked = false;
@@ -231,7 +231,7 @@ namespace CALRILIO
             if (!Globals.CLIENT.Connected)
             {
                 this.Dispatcher.Invoke((VoidCallback)DirectIpDisconnectMsg);
-                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
+                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), true);
             }
 
             Globals.LogTimestamp("DeviceConfiguration->ClientPacketProcessor() ended");

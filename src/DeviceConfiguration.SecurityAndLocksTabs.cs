@@ -63,7 +63,7 @@ namespace CALRILIO
             int refresh = int.Parse(RefreshTextBox.Text);
 
             if (refresh > 2)
-                RefreshTextBox.Dispatcher.Invoke(new IntCallback(this.UpdateRefreshTextBox), new object[] { refresh - 1 });
+                RefreshTextBox.Dispatcher.Invoke(new IntCallback(this.UpdateRefreshTextBox), refresh - 1);
 
             _refreshRate = int.Parse(RefreshTextBox.Text);
 
@@ -76,7 +76,7 @@ namespace CALRILIO
             int refresh = int.Parse(RefreshTextBox.Text);
 
             if (refresh < 10)
-                RefreshTextBox.Dispatcher.Invoke(new IntCallback(this.UpdateRefreshTextBox), new object[] { refresh + 1 });
+                RefreshTextBox.Dispatcher.Invoke(new IntCallback(this.UpdateRefreshTextBox), refresh + 1);
 
             _refreshRate = int.Parse(RefreshTextBox.Text);
 

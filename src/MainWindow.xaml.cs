@@ -677,7 +677,7 @@ namespace CALRILIO
                     //       to determine whether local machine is connected to LAN.
                     if (xmlString == Globals.LOCALIPADDRESS + "LOOPBACKTEST")
                         LoopbackTextBox.Dispatcher.Invoke(new StringCallback(this.UpdateLoopbackTextBox),
-                            new object[] { Globals.LANGUAGE_TABLE[24] + " " + string.Format("{0:h:mm:ss tt}", DateTime.Now) });
+                            Globals.LANGUAGE_TABLE[24] + " " + string.Format("{0:h:mm:ss tt}", DateTime.Now));
                     else
                     {
                         // Each read falls back independently, so a missing element yields "N/A",
@@ -808,7 +808,7 @@ namespace CALRILIO
                 // ^^^^^^^^^^^     Key        Full device                                                                                                            
                 
                 DevicesListView.Dispatcher.Invoke(new DeviceCallback(this.addDevicesListView),
-                    new object[] { devicesTable[phyAddr] });
+                    devicesTable[phyAddr]);
             }
             else if (devicesTable.ContainsKey(phyAddr))
             {   //                             key
@@ -837,7 +837,7 @@ namespace CALRILIO
 
                 // Removing and reinserting the item at the same index forces the row to redraw
                 // with the new field values. The position is not re-sorted.
-                DevicesListView.Dispatcher.Invoke(new StringCallback(UpdateDeviceInListView), new object[] { phyAddr });
+                DevicesListView.Dispatcher.Invoke(new StringCallback(UpdateDeviceInListView), phyAddr);
             }
         }
         /// <summary>
@@ -922,11 +922,11 @@ namespace CALRILIO
                             // The first branch shows entry 16 once under one second remains.
                             // Entries 28 and 29 are the singular and plural seconds, and 30 and 31
                             // the singular and plural minutes for the 60 to 119 s range and above.
-                            if (autoRefresh / 100 == 0) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[16] });
-                            else if (autoRefresh / 100 == 1) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[15] + " " + (autoRefresh / 100) + " " + Globals.LANGUAGE_TABLE[28] });
-                            else if (autoRefresh / 100 < 60) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[15] + " " + (autoRefresh / 100) + " " + Globals.LANGUAGE_TABLE[29] });
-                            else if (autoRefresh / 100 >= 60 && autoRefresh / 100 < 120) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[15] + " " + ((autoRefresh / 100) / 60) + " " + Globals.LANGUAGE_TABLE[30] + " " + ((autoRefresh / 100) % 60) + " " + Globals.LANGUAGE_TABLE[29] });
-                            else NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[15] + " " + ((autoRefresh / 100) / 60) + " " + Globals.LANGUAGE_TABLE[31] + " " + ((autoRefresh / 100) % 60) + " " + Globals.LANGUAGE_TABLE[29] });
+                            if (autoRefresh / 100 == 0) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[16]);
+                            else if (autoRefresh / 100 == 1) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[15] + " " + (autoRefresh / 100) + " " + Globals.LANGUAGE_TABLE[28]);
+                            else if (autoRefresh / 100 < 60) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[15] + " " + (autoRefresh / 100) + " " + Globals.LANGUAGE_TABLE[29]);
+                            else if (autoRefresh / 100 >= 60 && autoRefresh / 100 < 120) NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[15] + " " + ((autoRefresh / 100) / 60) + " " + Globals.LANGUAGE_TABLE[30] + " " + ((autoRefresh / 100) % 60) + " " + Globals.LANGUAGE_TABLE[29]);
+                            else NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[15] + " " + ((autoRefresh / 100) / 60) + " " + Globals.LANGUAGE_TABLE[31] + " " + ((autoRefresh / 100) % 60) + " " + Globals.LANGUAGE_TABLE[29]);
                         }
                     }
                     catch
@@ -945,7 +945,7 @@ namespace CALRILIO
             }
 
             // Once sending stops, the label returns to its idle text.
-            NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), new object[] { Globals.LANGUAGE_TABLE[14] });
+            NextTransmissionLabel.Dispatcher.Invoke(new StringCallback(this.UpdateNextTransmissionLabel), Globals.LANGUAGE_TABLE[14]);
             Globals.LogTimestamp("MainWindow->SenderCMD01Q() ended");
         }
         /// <summary>

@@ -283,7 +283,7 @@ namespace CALRILIO
             if (_refreshTime >= 0 && diff > 10)
             {
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new VoidCallback(RefreshTimeoutErrorMsg));
-                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
+                this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), true);
                 _refreshTime = -1;
                 // The periodic queries resume
                 _refreshBtnClicked = false;
@@ -455,7 +455,7 @@ namespace CALRILIO
 
         private void CMD_12_R(string packet)
         {
-            this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), new object[] { true });
+            this.Dispatcher.Invoke(new BooleanCallback(UpdateWindowState), true);
 
             // A reply ends any pending manual refresh, so the timeout check stops and the periodic
             // timer runs again.
@@ -494,7 +494,7 @@ namespace CALRILIO
                     // parsed and dropped. Int32.Parse throws on a non-numeric module number, and
                     // XmlParser's catch ends the rest of the packet.
                     if (_thisChannel == _channel && _thisPim == _pim)
-                        this.Dispatcher.Invoke(new IntCallback(UpdateWapmLabels), new object[] {Int32.Parse(_wapm)});
+                        this.Dispatcher.Invoke(new IntCallback(UpdateWapmLabels), Int32.Parse(_wapm));
                 }
             }
         }
@@ -709,7 +709,7 @@ namespace CALRILIO
             int temp = Int32.Parse(RefreshTextBox.Text);
             // The buttons keep the rate between 2 and 10 seconds. Each change is saved at once.
             if (temp > 2)
-                RefreshTextBox.Dispatcher.Invoke(new IntCallback(UpdateRefreshRateTextbox), new object[] { --temp });
+                RefreshTextBox.Dispatcher.Invoke(new IntCallback(UpdateRefreshRateTextbox), --temp);
             _refreshRate = Int32.Parse(RefreshTextBox.Text);        
             SaveRefreshRate();
         }
@@ -718,7 +718,7 @@ namespace CALRILIO
         {
             int temp = Int32.Parse(RefreshTextBox.Text);
             if (temp < 10)
-                RefreshTextBox.Dispatcher.Invoke(new IntCallback(UpdateRefreshRateTextbox), new object[] { ++temp });
+                RefreshTextBox.Dispatcher.Invoke(new IntCallback(UpdateRefreshRateTextbox), ++temp);
             _refreshRate = Int32.Parse(RefreshTextBox.Text);
             SaveRefreshRate();
         }
