@@ -44,10 +44,9 @@ namespace CALRILIO
             IntPtr hMenu = GetSystemMenu(hwnd, false);
 
             //Disables window x button.
-            IntPtr handle = new WindowInteropHelper(this).Handle;
             // Clearing WS_SYSMENU removes the whole system menu, including the title-bar close
             // button, so the window can only be left through Cancel or a successful connection.
-            SetWindowLong(handle, GWL_STYLE, GetWindowLong(handle, GWL_STYLE) & ~WS_SYSMENU);
+            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU);
         }
 
         [DllImport("user32.dll")]
@@ -208,12 +207,11 @@ namespace CALRILIO
 
                 Globals.STREAM.Write(dataToSend, 0, dataToSend.Length);
                 dataToSend = new byte[6144];
-                string xmlString = string.Empty;
 
                 // A single Read is taken as the whole reply; anything past 6144 bytes or arriving
                 // in a later segment is not part of the parsed text.
                 int byteRead = Globals.STREAM.Read(dataToSend, 0, dataToSend.Length);
-                xmlString = Encoding.ASCII.GetString(dataToSend, 0, byteRead);
+                string xmlString = Encoding.ASCII.GetString(dataToSend, 0, byteRead);
 
                 XmlParser(xmlString);
 
@@ -263,9 +261,9 @@ namespace CALRILIO
         {
             try
             {
-                // Defaults used when an element is missing or unreadable: encrypt "NO" means
+                // Defaults used when an element is missing or unreadable: encryption "NO" means
                 // unencrypted.
-                string cmdA = "N/A", cmdR = "N/A", encrypt = "NO", pwd = "VBB", phyAddr = "N/A";
+                string cmd = "N/A", flag = "N/A", encryption = "NO", boardType = "VBB", phyAddr = "N/A";
 
                 StringReader sr = new StringReader(xmlString);
                 using (XmlReader xmlReader = XmlReader.Create(sr))
@@ -273,26 +271,26 @@ namespace CALRILIO
                     try { xmlReader.ReadToFollowing("CMD"); }
                     catch { }
 
-                    try { cmdA = xmlReader.ReadElementContentAsString(); }
-                    catch { cmdA = "N/A"; }
+                    try { cmd = xmlReader.ReadElementContentAsString(); }
+                    catch { cmd = "N/A"; }
 
                     try   { xmlReader.MoveToNextAttribute(); }
                     catch { }
 
-                    try { cmdR = xmlReader.ReadElementContentAsString(); }
-                    catch   { cmdR = "N/A"; }
+                    try { flag = xmlReader.ReadElementContentAsString(); }
+                    catch   { flag = "N/A"; }
 
                     try   { xmlReader.MoveToNextAttribute(); }
                     catch { }
 
-                    try { encrypt = xmlReader.ReadElementContentAsString(); }
-                    catch   { encrypt = "NO"; }
+                    try { encryption = xmlReader.ReadElementContentAsString(); }
+                    catch   { encryption = "NO"; }
 
                     try { xmlReader.MoveToNextAttribute(); }
                     catch { }
 
-                    try { pwd = xmlReader.ReadElementContentAsString(); }
-                    catch { pwd = "VBB"; }
+                    try { boardType = xmlReader.ReadElementContentAsString(); }
+                    catch { boardType = "VBB"; }
 
                     try { xmlReader.ReadToFollowing("PHY"); }
                     catch { }
@@ -300,14 +298,12 @@ namespace CALRILIO
                     try { phyAddr = xmlReader.ReadElementContentAsString(); }
                     catch { phyAddr = "N/A"; }
 
-                    bool tmp = false;
-                    if (encrypt != "NO")
-                        tmp = true;
+                    bool encrypted = encryption != "NO";
 
-                    // The fourth argument lands in the pwd parameter and the fifth in boardType,
-                    // since arguments bind by position.
-                    if (cmdA == "01" && cmdR == "R")
-                        CMD_01_Q(xmlString, phyAddr, tmp, encrypt, pwd);
+                    // ENCRYPTION holds the device's stored password cipher and the element after
+                    // it the board type; they land in pwd and boardType by position.
+                    if (cmd == "01" && flag == "R")
+                        CMD_01_R(xmlString, phyAddr, encrypted, encryption, boardType);
                 }
             }
             catch
@@ -319,7 +315,7 @@ namespace CALRILIO
         /// Copies the reply into the global device record. phyAddr must hold at least 12
         /// characters, or indexing throws and the whole query counts as failed.
         /// </summary>
-        private void CMD_01_Q(string xml, string phyAddr, bool encrypt, string pwd, string boardType)
+        private void CMD_01_R(string xml, string phyAddr, bool encrypt, string pwd, string boardType)
         {
             ClientGlobals.CLIENT_DEVICE.encrypted = encrypt;
 

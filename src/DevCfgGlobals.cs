@@ -20,7 +20,7 @@ namespace CALRILIO
                      newTzId, newTzDesc, newTzName, newTzVar, newTzDst, utcSec, utcMin, utcHour, utcMday, utcMon, utcYear, utcWday, utcYday, utcIsdst, pimChannel, pimNum, pimComm, pimLo, pimHi;
         public static int boardType;
         public static string TIMEZONE_LANGUAGE_FILE;
-        public static SolidColorBrush ipAddrDotBrush0, ipAddrDotBrush1, greyBrush, blackBrush;
+        public static SolidColorBrush ipAddrDotEnabledBrush, ipAddrDotDisabledBrush, greyBrush, blackBrush;
 		public static Boolean ipAddressListSelected = false;
 		public static string selectedIpAddress;
 
@@ -62,8 +62,7 @@ namespace CALRILIO
 
              try
              {
-                 byte[] sendmsg = null;
-                 sendmsg = Encoding.ASCII.GetBytes(msg);
+                 byte[] sendmsg = Encoding.ASCII.GetBytes(msg);
                  Globals.STREAM.Write(sendmsg, 0, sendmsg.Length);
              }
              catch

@@ -356,51 +356,51 @@ namespace CALRILIO
         /// <summary>
         /// Sets the IP address border background according to its state.
         /// </summary>           
-        private void IpAddrBorder_isEnabled(bool en) { if (en) IpAddrBorder.Background = DevCfgGlobals.ipAddrDotBrush0; else IpAddrBorder.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void IpAddrBorder_isEnabled(bool en) { if (en) IpAddrBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else IpAddrBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
        
         /// <summary>
         /// Sets the subnet mask border background according to its state.
         /// </summary>
-        private void SubnetBorder_isEnabled(bool en) { if (en) SubnetBorder.Background = DevCfgGlobals.ipAddrDotBrush0; else SubnetBorder.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void SubnetBorder_isEnabled(bool en) { if (en) SubnetBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else SubnetBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
         
         /// <summary>
         /// Sets the gateway address border background according to its state.
         /// </summary>
-        private void GatewayBorder_isEnabled(bool en) { if (en) GatewayBorder.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayBorder.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void GatewayBorder_isEnabled(bool en) { if (en) GatewayBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else GatewayBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
 
         /// <summary>
         /// Sets the IP address dot backgrounds according to their state.
         /// </summary>
-        private void IpAddrDot1of3_isEnabled(bool dot) { if (dot) IpAddrDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0; else IpAddrDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void IpAddrDot1of3_isEnabled(bool dot) { if (dot) IpAddrDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else IpAddrDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
         /// <summary>
-        /// Same rule as the first dot: true gives ipAddrDotBrush0, false gives ipAddrDotBrush1.
+        /// Same rule as the first dot: true gives ipAddrDotEnabledBrush, false gives ipAddrDotDisabledBrush.
         /// </summary>
-        private void IpAddrDot2of3_isEnabled(bool dot) { if (dot) IpAddrDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0; else IpAddrDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void IpAddrDot2of3_isEnabled(bool dot) { if (dot) IpAddrDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else IpAddrDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
         /// <summary>
         /// Same rule as the first dot.
         /// </summary>
-        private void IpAddrDot3of3_isEnabled(bool dot) { if (dot) IpAddrDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0; else IpAddrDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void IpAddrDot3of3_isEnabled(bool dot) { if (dot) IpAddrDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else IpAddrDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
 
         /// <summary>
         /// Sets the subnet mask dot backgrounds according to their state.
         /// </summary>
-        private void SubnetDot1of3_isEnabled(bool dot) { if (dot) SubnetDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0; else SubnetDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void SubnetDot1of3_isEnabled(bool dot) { if (dot) SubnetDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else SubnetDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
         /// <summary>
-        /// Same rule as the IP address dots: true gives ipAddrDotBrush0, false gives
-        /// ipAddrDotBrush1.
+        /// Same rule as the IP address dots: true gives ipAddrDotEnabledBrush, false gives
+        /// ipAddrDotDisabledBrush.
         /// </summary>
-        private void SubnetDot2of3_isEnabled(bool dot) { if (dot) SubnetDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0; else SubnetDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void SubnetDot2of3_isEnabled(bool dot) { if (dot) SubnetDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else SubnetDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
         /// <summary>
         /// Same rule as the first subnet dot.
         /// </summary>
-        private void SubnetDot3of3_isEnabled(bool dot) { if (dot) SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0; else SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void SubnetDot3of3_isEnabled(bool dot) { if (dot) SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else SubnetDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
 
         /// <summary>
         /// Sets the gateway dot backgrounds according to their state, as the IP address dots.
         /// </summary>
-        private void GatewayDot1of3_isEnabled(bool dot) { if (dot) GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
-        private void GatewayDot2of3_isEnabled(bool dot) { if (dot) GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
-        private void GatewayDot3of3_isEnabled(bool dot) { if (dot) GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0; else GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1; }
+        private void GatewayDot1of3_isEnabled(bool dot) { if (dot) GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else GatewayDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
+        private void GatewayDot2of3_isEnabled(bool dot) { if (dot) GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else GatewayDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
+        private void GatewayDot3of3_isEnabled(bool dot) { if (dot) GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush; else GatewayDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush; }
 
         /// <summary>
         /// Setters handed to the Dispatcher by the reply parsers: each puts the text into its box.

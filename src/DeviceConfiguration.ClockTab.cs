@@ -541,7 +541,7 @@ namespace CALRILIO {
             TimeColon1of2.Background = new SolidColorBrush(Colors.White);
             TimeColon2of2.Foreground = new SolidColorBrush(Colors.Black);
             TimeColon2of2.Background = new SolidColorBrush(Colors.White);
-            DevCfgGlobals.ipAddrDotBrush1 = new BrushConverter().ConvertFrom("#F4F4F4") as SolidColorBrush;
+            DevCfgGlobals.ipAddrDotDisabledBrush = new BrushConverter().ConvertFrom("#F4F4F4") as SolidColorBrush;
             HourTextBox.IsEnabled = true;
             HourTextBox.Foreground = new SolidColorBrush(Colors.Black);
             MinuteTextBox.IsEnabled = true;

@@ -274,36 +274,36 @@ namespace CALRILIO
                 // exclusive even if they are not in the same group.
                 ManualDnsRadioButton.IsChecked = false;
                 // Automatic DNS disables the search path and all three DNS address rows.
-                // ipAddrDotBrush1 paints their borders and dots, and ipAddrDotBrush0 restores them
+                // ipAddrDotDisabledBrush paints their borders and dots, and ipAddrDotEnabledBrush restores them
                 // in the manual branch. The two brushes must stay paired this way so the disabled
                 // look is undone.
                 SearchPathTextBox.IsEnabled = false;
-                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
                 DnsPrimary1of4.IsEnabled = false;
                 DnsPrimary2of4.IsEnabled = false;
                 DnsPrimary3of4.IsEnabled = false;
                 DnsPrimary4of4.IsEnabled = false;
-                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
 
-                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
                 DnsSecondary1of4.IsEnabled = false;
                 DnsSecondary2of4.IsEnabled = false;
                 DnsSecondary3of4.IsEnabled = false;
                 DnsSecondary4of4.IsEnabled = false;
-                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush1;
+                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
 
                 DnsTertiary1of4.IsEnabled = false;
                 DnsTertiary2of4.IsEnabled = false;
                 DnsTertiary3of4.IsEnabled = false;
                 DnsTertiary4of4.IsEnabled = false;
-                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush1;
-                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush1;
+                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
+                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotDisabledBrush;
 
 
                 // This overrides the "False" set for static mode, so the value that counts is
@@ -320,32 +320,32 @@ namespace CALRILIO
                 // Manual DNS re-enables the search path and all three DNS rows. Their existing
                 // text is kept, and these handlers do not clear it when automatic DNS is chosen.
                 SearchPathTextBox.IsEnabled = true;
-                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDnsBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
                 DnsPrimary1of4.IsEnabled = true;
                 DnsPrimary2of4.IsEnabled = true;
                 DnsPrimary3of4.IsEnabled = true;
                 DnsPrimary4of4.IsEnabled = true;
-                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                PrimaryDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                PrimaryDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                PrimaryDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
 
-                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDnsBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
                 DnsSecondary1of4.IsEnabled = true;
                 DnsSecondary2of4.IsEnabled = true;
                 DnsSecondary3of4.IsEnabled = true;
                 DnsSecondary4of4.IsEnabled = true;
-                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                SecondaryDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                SecondaryDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                SecondaryDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
 
-                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDnsBorder.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
                 DnsTertiary1of4.IsEnabled = true;
                 DnsTertiary2of4.IsEnabled = true;
                 DnsTertiary3of4.IsEnabled = true;
                 DnsTertiary4of4.IsEnabled = true;
-                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotBrush0;
-                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotBrush0;
+                TertiaryDot1of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                TertiaryDot2of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
+                TertiaryDot3of3.Background = DevCfgGlobals.ipAddrDotEnabledBrush;
 
 
 

@@ -167,13 +167,13 @@ namespace CALRILIO
             if (mybool)
             {
                 Method1IpAddrBorder.Background = 
-                DevCfgGlobals.ipAddrDotBrush0;
+                DevCfgGlobals.ipAddrDotEnabledBrush;
                 Method1IpDivider1of3.Background =
-                DevCfgGlobals.ipAddrDotBrush0;
+                DevCfgGlobals.ipAddrDotEnabledBrush;
                 Method1IpDivider2of3.Background =
-                DevCfgGlobals.ipAddrDotBrush0;
+                DevCfgGlobals.ipAddrDotEnabledBrush;
                 Method1IpDivider3of3.Background =
-                DevCfgGlobals.ipAddrDotBrush0;
+                DevCfgGlobals.ipAddrDotEnabledBrush;
 
 
                 Meth1PortTextBox.Foreground = DevCfgGlobals.blackBrush;
@@ -181,13 +181,13 @@ namespace CALRILIO
             else if (!mybool)
             {
                 Method1IpAddrBorder.Background = 
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
                 Method1IpDivider1of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
                 Method1IpDivider2of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
                 Method1IpDivider3of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
 
                 Meth1PortTextBox.Foreground = DevCfgGlobals.greyBrush;
             }
@@ -400,7 +400,7 @@ namespace CALRILIO
         }
 
         /// <summary>
-        /// Method1Items_areEnabled(false) already applies ipAddrDotBrush1 to the dividers. These
+        /// Method1Items_areEnabled(false) already applies ipAddrDotDisabledBrush to the dividers. These
         /// lines set the same brush again after Method2 is enabled.
         /// </summary>
         private void Method2RadioButton_Checked(object sender, RoutedEventArgs e)
@@ -408,11 +408,11 @@ namespace CALRILIO
             Method1Items_areEnabled(false);
             Method2Items_areEnabled(true);
             Method1IpDivider1of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
             Method1IpDivider2of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
             Method1IpDivider3of3.Background =
-                DevCfgGlobals.ipAddrDotBrush1;
+                DevCfgGlobals.ipAddrDotDisabledBrush;
         }
 
         /// <summary>

@@ -151,8 +151,8 @@ namespace CALRILIO
             else if (Globals.COMM_TYPE == "CLIENTSOCKET") _PACKETPROCESSOR = new Thread(new ThreadStart(ClientPacketProcessor));
             _PACKETPROCESSOR.IsBackground = true;
             _PACKETPROCESSOR.Start();
-            DevCfgGlobals.ipAddrDotBrush0 = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFFFFF");
-            DevCfgGlobals.ipAddrDotBrush1 = (SolidColorBrush)new BrushConverter().ConvertFrom("#FBFBFB");
+            DevCfgGlobals.ipAddrDotEnabledBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFFFFF");
+            DevCfgGlobals.ipAddrDotDisabledBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#FBFBFB");
             DevCfgGlobals.greyBrush = new SolidColorBrush(Colors.Gray);
             DevCfgGlobals.blackBrush = new SolidColorBrush(Colors.Black);
             LoadRefreshRate();

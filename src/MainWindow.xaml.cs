@@ -667,7 +667,7 @@ namespace CALRILIO
         {
             try
             {
-                String cmd, flag, encryption, password, phys;
+                String cmd, flag, encryption, boardType, phys;
 
                 XmlReader xReader = XmlReader.Create(new StringReader(xmlString));
                 try
@@ -697,26 +697,25 @@ namespace CALRILIO
                         try { xReader.MoveToNextAttribute(); }
                         catch { }
 
-                        // This reads the element that follows ENCRYPTION, which is the fourth
+                        // The board type is the element that follows ENCRYPTION, the fourth
                         // element after CMD.
-                        try { password = xReader.ReadElementContentAsString(); }
-                        catch { password = "VBB"; }
+                        try { boardType = xReader.ReadElementContentAsString(); }
+                        catch { boardType = "VBB"; }
 
                         try { xReader.ReadToFollowing("PHY"); }
                         catch { }
                         try { phys = xReader.ReadElementContentAsString(); }
                         catch { phys = "N/A"; }
 
-                        bool encrypt = false;
                         // Any ENCRYPTION text other than exactly "NO" counts as encrypted,
                         // including "N/A".
-                        if (encryption != "NO") encrypt = true;
+                        bool encrypt = encryption != "NO";
 
                         // Only replies (flag R) to command 01 are handled. Queries, including this
                         // tool's own looped-back query, are ignored. While the list is paused,
                         // replies are discarded rather than deferred.
                         if (cmd == "01" && flag == "R" && !_pauseListview)
-                            CMD_01_Q(xmlString, phys, encrypt, encryption, password);
+                            CMD_01_R(xmlString, phys, encrypt, encryption, boardType);
                     }
                 }
                 finally
@@ -734,7 +733,7 @@ namespace CALRILIO
         /// Arguments are passed by position. XmlParser passes the ENCRYPTION text as pwd and the
         /// element after it as hdrBoardType.
         /// </summary>
-        private void CMD_01_Q(String xml, String phyAddr, bool encrypt, String pwd, String hdrBoardType)
+        private void CMD_01_R(String xml, String phyAddr, bool encrypt, String pwd, String hdrBoardType)
         {
             //<!--------------------------LAYOUT OF THIS METHOD-------------------------->
             // 1. Parses XML and save each piece in a respective variable
