@@ -418,7 +418,7 @@ namespace CALRILIO
         {
             try
             {
-                StreamReader sr = (new StreamReader(Globals.INSTALL_PATH + "Languages\\Default.txt"));
+                StreamReader sr = new StreamReader(Globals.INSTALL_PATH + "Languages\\Default.txt");
                 Globals.LANGUAGE_SELECTION = sr.ReadLine();
                 sr.Dispose();
                 sr.Close();
@@ -427,7 +427,7 @@ namespace CALRILIO
             {
                 // The catch repeats the same read. If the file is still unreadable, the exception
                 // leaves the constructor.
-                StreamReader sr = (new StreamReader(Globals.INSTALL_PATH + "Languages\\Default.txt"));
+                StreamReader sr = new StreamReader(Globals.INSTALL_PATH + "Languages\\Default.txt");
                 Globals.LANGUAGE_SELECTION = sr.ReadLine();
                 sr.Dispose();
                 sr.Close();
@@ -482,7 +482,7 @@ namespace CALRILIO
 
             // The selection is written back immediately, so the next start opens in the same
             // language.
-            StreamWriter writer = (new StreamWriter(Globals.INSTALL_PATH + "Languages\\Default.txt"));
+            StreamWriter writer = new StreamWriter(Globals.INSTALL_PATH + "Languages\\Default.txt");
             writer.WriteLine(Globals.LANGUAGE_SELECTION);
             writer.Dispose();
             writer.Close();
@@ -523,7 +523,7 @@ namespace CALRILIO
             Globals.COL11_ENCRYPTION.Header = Globals.LANGUAGE_TABLE[48];
 
             NextTransmissionLabel.Content = Globals.LANGUAGE_TABLE[14];
-            NumDevicesLabel.Content = Globals.LANGUAGE_TABLE[17] + " " + devicesTable.Count<KeyValuePair<string, Device>>();
+            NumDevicesLabel.Content = Globals.LANGUAGE_TABLE[17] + " " + devicesTable.Count;
 
             McastGroupBox.Header = Globals.LANGUAGE_TABLE[18];
             McastIpAddressLabel.Content = Globals.LANGUAGE_TABLE[19];
@@ -823,16 +823,6 @@ namespace CALRILIO
                 devicesTable[phyAddr].location = location;
                 devicesTable[phyAddr].timezone = timeZone;
                 devicesTable[phyAddr].kernel = kernel;
-
-                // Create a queue of all the physical addresses in the DevicesListView.Items
-                Queue<string> listviewPhyAddrs = new Queue<string>();
-
-                // For each one of those physical addresses, read on the UI thread that owns the list...
-                DevicesListView.Dispatcher.Invoke(new VoidCallback(delegate
-                {
-                    foreach (Device listviewDevice in DevicesListView.Items)
-                        listviewPhyAddrs.Enqueue(listviewDevice.phyAddr);
-                }));
 
                 // Removing and reinserting the item at the same index forces the row to redraw
                 // with the new field values. The position is not re-sorted.
@@ -1200,7 +1190,7 @@ namespace CALRILIO
         //============================================================================
         private void updateNumDevicesLabel()
         {
-            NumDevicesLabel.Content = Globals.LANGUAGE_TABLE[17] + " " + devicesTable.Count<KeyValuePair<string, Device>>();
+            NumDevicesLabel.Content = Globals.LANGUAGE_TABLE[17] + " " + devicesTable.Count;
         }
         //============================================================================
         private void DisableRefreshButton()  
