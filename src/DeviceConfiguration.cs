@@ -333,14 +333,14 @@ namespace CALRILIO
         /// </summary>
         private string ConvertToBinary(TextBox tb1, TextBox tb2, TextBox tb3, TextBox tb4)
         {
-            string temp1, temp2, temp3, temp4;
+            string octet1, octet2, octet3, octet4;
 
-            temp1 = MakeIt8bit(Convert.ToString(int.Parse(tb1.Text), 2));
-            temp2 = MakeIt8bit(Convert.ToString(int.Parse(tb2.Text), 2));
-            temp3 = MakeIt8bit(Convert.ToString(int.Parse(tb3.Text), 2));
-            temp4 = MakeIt8bit(Convert.ToString(int.Parse(tb4.Text), 2));
+            octet1 = MakeIt8bit(Convert.ToString(int.Parse(tb1.Text), 2));
+            octet2 = MakeIt8bit(Convert.ToString(int.Parse(tb2.Text), 2));
+            octet3 = MakeIt8bit(Convert.ToString(int.Parse(tb3.Text), 2));
+            octet4 = MakeIt8bit(Convert.ToString(int.Parse(tb4.Text), 2));
 
-            return ((temp1 + temp2) + temp3) + temp4;
+            return octet1 + octet2 + octet3 + octet4;
         }
         private List<string> GetGatewayRange()
         {
@@ -350,11 +350,11 @@ namespace CALRILIO
                 ipBinary = ConvertToBinary(IpAddr1of4, IpAddr2of4, IpAddr3of4, IpAddr4of4);
                 netBinary = ConvertToBinary(Subnet1of4, Subnet2of4, Subnet3of4, Subnet4of4);
 
-                int interval = 0;
+                int hostBits = 0;
                 for (int i = 0; i < 32; i++)
                     if (netBinary[i] == 48)
-                        interval += 1;
-                int netAddress = (int)(Math.Pow(2, interval));
+                        hostBits += 1;
+                int hostCount = (int)(Math.Pow(2, hostBits));
 
                 string netIpAddress = "";
                 // Bitwise AND of address and mask, done character by character. 49 is the
@@ -367,65 +367,65 @@ namespace CALRILIO
                         netIpAddress += "0";
                 }
 
-                string binaryNetAdd = Convert.ToString(netAddress, 2);
-                int and;
-                int net1of2, subnet1of2, usable;
-                string and1 = "", and2 = "";
+                string binaryHostCount = Convert.ToString(hostCount, 2);
+                int lowSum;
+                int netHigh, netLow, usable;
+                string highBits = "", lowBits = "";
                 // The network address is split into two 16-bit halves so the sums below stay
                 // within int.
-                net1of2 = Convert.ToInt32(netIpAddress.Substring(0, 16), 2);
-                subnet1of2 = Convert.ToInt32(netIpAddress.Substring(16, 16), 2);
+                netHigh = Convert.ToInt32(netIpAddress.Substring(0, 16), 2);
+                netLow = Convert.ToInt32(netIpAddress.Substring(16, 16), 2);
                 // For 8 host bits, usable is 256 - 1 = 255. It is the offset from the network
                 // address to the broadcast address.
-                usable = Convert.ToInt32(binaryNetAdd, 2) - 1;
-                and = subnet1of2 + usable;
+                usable = Convert.ToInt32(binaryHostCount, 2) - 1;
+                lowSum = netLow + usable;
 
-                and2 = Convert.ToString(and, 2);
+                lowBits = Convert.ToString(lowSum, 2);
                 // More than 16 bits means the addition carried past the low half. The bits above
                 // 16 are added into the high half.
-                if (and2.Length > 16)
+                if (lowBits.Length > 16)
                 {
-                    string first1 = ""; ;
-                    for (int i = 0; i < (and2.Length - 16); i++)
-                        first1 += and2[i];
-                    int end = Convert.ToInt32(first1, 2);
-                    and1 = Convert.ToString(net1of2 + end, 2);
-                    and2 = and2.Substring(1, 16);
+                    string carryBits = "";
+                    for (int i = 0; i < (lowBits.Length - 16); i++)
+                        carryBits += lowBits[i];
+                    int carry = Convert.ToInt32(carryBits, 2);
+                    highBits = Convert.ToString(netHigh + carry, 2);
+                    lowBits = lowBits.Substring(1, 16);
                 }
-                else if (and2.Length < 16)
+                else if (lowBits.Length < 16)
                 {
                     string temp = "";
-                    for (int i = 0; i < (16 - and2.Length); i++)
+                    for (int i = 0; i < (16 - lowBits.Length); i++)
                         temp += "0";
-                    and2 = temp + and2;
-                    and1 = Convert.ToString(net1of2, 2);
+                    lowBits = temp + lowBits;
+                    highBits = Convert.ToString(netHigh, 2);
                 }
                 else
-                    and1 = Convert.ToString(net1of2, 2);
+                    highBits = Convert.ToString(netHigh, 2);
 
                 // The high half also needs left-padding to 16 bits. Without it, Substring in
                 // CheckGatewayRange would read the wrong octets.
-                if (and1.Length < 16)
+                if (highBits.Length < 16)
                 {
                     string temp = "";
-                    for (int i = 0; i < (16 - and1.Length); i++)
+                    for (int i = 0; i < (16 - highBits.Length); i++)
                         temp += "0";
-                    and1 = temp + and1;
+                    highBits = temp + highBits;
                 }
 
-                string ipRange2 = and1 + and2;
+                string broadcastAddress = highBits + lowBits;
 
-                List<string> temp1 = new List<string>();
-                temp1.Add(netIpAddress);
-                temp1.Add(ipRange2);
-                return temp1;
+                List<string> range = new List<string>();
+                range.Add(netIpAddress);
+                range.Add(broadcastAddress);
+                return range;
             }
             catch
             {
-                List<string> temp1 = new List<string>();
-                temp1.Add("00000000000000000000000000000000");
-                temp1.Add("11111111111111111111111111111111");
-                return temp1;
+                List<string> range = new List<string>();
+                range.Add("00000000000000000000000000000000");
+                range.Add("11111111111111111111111111111111");
+                return range;
             }
         }
         /// <summary>
@@ -472,17 +472,17 @@ namespace CALRILIO
                 // Octets are compared in order, and the chain stops at the first octet outside the
                 // network-to-broadcast bounds. When one is found, all four gateway boxes are
                 // marked.
-                bool checker = false;
+                bool outOfRange = false;
                 if (gate1 < octet1 || gate1 > octet5)
-                    checker = true;
+                    outOfRange = true;
                 else if (gate2 < octet2 || gate2 > octet6)
-                    checker = true;
+                    outOfRange = true;
                 else if (gate3 < octet3 || gate3 > octet7)
-                    checker = true;
+                    outOfRange = true;
                 else if (gate4 < octet4 || gate4 > octet8)
-                    checker = true;
+                    outOfRange = true;
 
-                if (checker)
+                if (outOfRange)
                 {
                     _networkAddressPass = false;
                     Gateway1of4.Background = signal;
