@@ -88,7 +88,7 @@ namespace CALRILIO
         private void RefreshTimeoutErrorMsg()
         {
             System.Windows.Window reselect = new ReselectDevice(3);
-            reselect.Owner = (System.Windows.Window)this;
+            reselect.Owner = this;
             reselect.ShowDialog();
         }
 
@@ -97,7 +97,7 @@ namespace CALRILIO
             try
             {
                 System.Windows.Window reselect = new ReselectDevice(4);
-                reselect.Owner = (System.Windows.Window)this;
+                reselect.Owner = this;
                 reselect.ShowDialog();
                 // Close runs after the modal dialog returns. The empty catch swallows failures,
                 // such as when the window is already closing.

@@ -1228,7 +1228,7 @@ namespace CALRILIO
 
             UdpClientClash udpClash = new UdpClientClash();
             udpClash.Owner = this;
-            udpClash.ShowDialog(); ;
+            udpClash.ShowDialog();
         }
         //============================================================================
         private void DisableDevCfgButton()  
