@@ -39,7 +39,7 @@ namespace CALRILIO
         volatile string                 _strTns;
         volatile string                 _cmd;
         volatile string                 _flag;
-        volatile string                 _tempPhyAddr;
+        volatile string                 _replyPhyAddr;
         volatile string                 _phyAddr;
         volatile string                 _lockType;
         Thread                          _PACKETPROCESSOR;
@@ -63,14 +63,14 @@ namespace CALRILIO
             CloseButton.Content = Globals.LANGUAGE_TABLE[41];   
         }
 
-        void UpdateTimeoutTextBox(int a)
+        void UpdateTimeoutTextBox(int seconds)
         {
-            TimeoutTextBox.Text = a.ToString();
+            TimeoutTextBox.Text = seconds.ToString();
         }
         
-        void UpdateRefreshTextBox(int a)
+        void UpdateRefreshTextBox(int seconds)
         {
-            RefreshTextBox.Text = a.ToString();
+            RefreshTextBox.Text = seconds.ToString();
         }
 
         void ClearTextBoxes()
@@ -473,16 +473,16 @@ namespace CALRILIO
                     try { _flag = reader.ReadElementContentAsString(); }
                     catch { _flag = "N/A"; }
                     reader.ReadToFollowing("PHY");
-                    try { _tempPhyAddr = reader.ReadElementContentAsString(); }
-                    catch { _tempPhyAddr = "N/A"; }
-                    if (_tempPhyAddr != _phyAddr)
+                    try { _replyPhyAddr = reader.ReadElementContentAsString(); }
+                    catch { _replyPhyAddr = "N/A"; }
+                    if (_replyPhyAddr != _phyAddr)
                     {
                         if(_cmd == "01" && _flag == "R") Globals.AUTOREFRESHLIST.Add(packet);
                         return;
                     }
-                    if (_cmd == "12" && _flag == "R" && _tempPhyAddr == _phyAddr) CMD_12_R(packet);
-                    else if (_cmd == "12" && _flag == "r" && _tempPhyAddr == _phyAddr) CMD_12_r(packet);
-                    else if (_cmd == "13" && _flag == "r" && _tempPhyAddr == _phyAddr) CMD_13_r(packet);
+                    if (_cmd == "12" && _flag == "R" && _replyPhyAddr == _phyAddr) CMD_12_R(packet);
+                    else if (_cmd == "12" && _flag == "r" && _replyPhyAddr == _phyAddr) CMD_12_r(packet);
+                    else if (_cmd == "13" && _flag == "r" && _replyPhyAddr == _phyAddr) CMD_13_r(packet);
                 }
             }
             catch { }

@@ -32,7 +32,7 @@ namespace CALRILIO
         private volatile string _cmd;
         private volatile string _flag;
         private volatile string _result;
-        private volatile string _tempPhyAddr;
+        private volatile string _replyPhyAddr;
 
         private volatile bool _generalTab;
         private volatile bool _networkTab;
@@ -547,12 +547,12 @@ namespace CALRILIO
 
                     // Read physical address of sending device
                     reader.ReadToFollowing("PHY");
-                    try { _tempPhyAddr = reader.ReadElementContentAsString(); }
-                    catch { _tempPhyAddr = "N/A"; }
+                    try { _replyPhyAddr = reader.ReadElementContentAsString(); }
+                    catch { _replyPhyAddr = "N/A"; }
 
                     // Only a packet whose PHY matches the selected device goes on to have its
                     // CMD-RESULT read.
-                    if (_tempPhyAddr != _physicalAddress)
+                    if (_replyPhyAddr != _physicalAddress)
                     {
                         if (_cmd == "01" && _flag == "R")
                             Globals.AUTOREFRESHLIST.Add(packet);
@@ -566,7 +566,7 @@ namespace CALRILIO
                     catch { _result = "N/A"; }
                 }
 
-                if (_tempPhyAddr == _physicalAddress)
+                if (_replyPhyAddr == _physicalAddress)
                 {
                     // response (result) packets only
                     if (_flag == "r")

@@ -43,7 +43,7 @@ namespace CALRILIO
         private volatile string _strTns;
         private volatile string _cmd;
         private volatile string _flag;
-        private volatile string _tempPhyAddr;
+        private volatile string _replyPhyAddr;
         private volatile string _channel;
         private volatile string _pim;
         private volatile string _wapm;
@@ -377,19 +377,19 @@ namespace CALRILIO
                     catch { _flag = "N/A"; }
 
                     reader.ReadToFollowing("PHY");
-                    try { _tempPhyAddr = reader.ReadElementContentAsString(); }
-                    catch { _tempPhyAddr = "N/A"; }
+                    try { _replyPhyAddr = reader.ReadElementContentAsString(); }
+                    catch { _replyPhyAddr = "N/A"; }
 
                     // Packets addressed to other devices are dropped here, except CMD 01 R
                     // replies, which are handed on to the global auto-refresh list.
-                    if (_tempPhyAddr != _phyAddr)
+                    if (_replyPhyAddr != _phyAddr)
                     {
                         if(_cmd == "01" && _flag == "R")
                             Globals.AUTOREFRESHLIST.Add(packet);
                         return;
                     }
 
-                    if (_cmd == "12" && _flag == "R" && _tempPhyAddr == _phyAddr)
+                    if (_cmd == "12" && _flag == "R" && _replyPhyAddr == _phyAddr)
                         CMD_12_R(packet);
                 }
             }
