@@ -84,16 +84,16 @@ namespace CALRILIO
             timer.IsBackground = true;
             timer.Start();
 
-            string physicalAddressWatermark = _physicalAddress;
-            string strTnsWatermark = _strTns;
+            string destPhyAddr = _physicalAddress;
+            string headerTns = _strTns;
 
             // In client-socket mode every packet carries this fixed destination address and
             // transaction number instead of the real ones. The counter below still advances but is
             // never used in that mode.
             if (Globals.COMM_TYPE == "CLIENTSOCKET")
             {
-                physicalAddressWatermark = "FFFFFFFFFFFF";
-                strTnsWatermark = "00000001";
+                destPhyAddr = "FFFFFFFFFFFF";
+                headerTns = "00000001";
             }
 
             // send "general tab" changes
@@ -105,7 +105,7 @@ namespace CALRILIO
 
                 string xmlPacket = "<?xml version=\"1.0\"?>" +
                             "<MCAST-MSG>" +
-                            "<HEADER><MSGTYPE><CMD>10</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
+                            "<HEADER><MSGTYPE><CMD>10</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + destPhyAddr + "</PHY></DEST><TNS>" + headerTns + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
                             "<DEVICE><LOG-NAME>" + System.Security.SecurityElement.Escape(DevCfgGlobals.logName) + "</LOG-NAME></DEVICE>" +
                             "<LOCATION>" + System.Security.SecurityElement.Escape(DevCfgGlobals.location) + "</LOCATION>" +
@@ -135,7 +135,7 @@ namespace CALRILIO
 
                 string xmlPacket = "<?xml version=\"1.0\"?>" +
                             "<MCAST-MSG>" +
-                            "<HEADER><MSGTYPE><CMD>02</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
+                            "<HEADER><MSGTYPE><CMD>02</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + destPhyAddr + "</PHY></DEST><TNS>" + headerTns + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
                             "<NETCFG>" +
                             "<HOSTNAME>" + DevCfgGlobals.dataHostname + "</HOSTNAME>" +
@@ -165,7 +165,7 @@ namespace CALRILIO
 
                 string xmlPacket = "<?xml version=\"1.0\"?>" +
                             "<MCAST-MSG>" +
-                            "<HEADER><MSGTYPE><CMD>04</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
+                            "<HEADER><MSGTYPE><CMD>04</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + destPhyAddr + "</PHY></DEST><TNS>" + headerTns + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
                             "<SVRCONN>" +
                             "<METH>" + _serverChangeMeth + "</METH>" +
@@ -195,7 +195,7 @@ namespace CALRILIO
 
                 string xmlPacket = "<?xml version=\"1.0\"?>" +
                             "<MCAST-MSG>" +
-                            "<HEADER><MSGTYPE><CMD>04</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
+                            "<HEADER><MSGTYPE><CMD>04</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + destPhyAddr + "</PHY></DEST><TNS>" + headerTns + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
                             "<SVRCONN>" +
                             "<METH>" + _serverChangeMeth + "</METH>" +
@@ -227,7 +227,7 @@ namespace CALRILIO
                 // is "09" as confirmation.
                 string xmlPacket = "<?xml version=\"1.0\"?>" +
                             "<MCAST-MSG>" +
-                            "<HEADER><MSGTYPE><CMD>9</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + physicalAddressWatermark + "</PHY></DEST><TNS>" + strTnsWatermark + "</TNS><TICKET>000000</TICKET></HEADER>" +
+                            "<HEADER><MSGTYPE><CMD>9</CMD><FLAG>S</FLAG><ENCRYPTION>YES</ENCRYPTION></MSGTYPE><SOURCE><LOG>Svr</LOG><PHY>000000000000</PHY></SOURCE><DEST><LOG>Dev</LOG><PHY>" + destPhyAddr + "</PHY></DEST><TNS>" + headerTns + "</TNS><TICKET>000000</TICKET></HEADER>" +
                             "<DATA>" +
                             "<LOCAL-TIME>" +
                             "<SEC>" + DevCfgGlobals.newSec + "</SEC>" +
