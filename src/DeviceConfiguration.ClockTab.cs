@@ -714,7 +714,7 @@ namespace CALRILIO {
 
         private void AmPmTextBox_IsMouseCapturedChanged(object sender, DependencyPropertyChangedEventArgs e) { AmPmTextBox.SelectAll(); }
 
-        private void Method1PcIpaddrCheckBox_Check(bool b) {
+        private void SetMethod1PcIpaddrCheckBox(bool b) {
             Method1PcIpaddrCheckBox.IsChecked = b;
         }
 

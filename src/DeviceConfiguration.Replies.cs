@@ -198,7 +198,7 @@ namespace CALRILIO
 
             // OK is disabled and _serverChange cleared again after the checkbox update, because
             // unchecking it can raise change handling.
-            Method1PcIpaddrCheckBox.Dispatcher.Invoke(new BooleanCallback(Method1PcIpaddrCheckBox_Check), false);
+            Method1PcIpaddrCheckBox.Dispatcher.Invoke(new BooleanCallback(SetMethod1PcIpaddrCheckBox), false);
             DevCfgOkButton.Dispatcher.Invoke(new StringCallback(EnableOkButton), "OFF");
             _serverChange = false;
 
